@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class CardScoredModel
+{
+    public string cardName;
+    public int points;
+}

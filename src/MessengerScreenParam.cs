@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+public class MessengerScreenParam
+{
+    public ScreenType prevScreenType;
+    public List<MessagesManager.MessageModel> messages;
+}

@@ -1,0 +1,28 @@
+public class Opponent
+{
+    public Opponent()
+    {
+        SingleScript<GameScript>.I.playerWonGameAction += FinishGame;
+        SingleScript<GameScript>.I.playerScoredCardAction += PlayerScoredCard;
+        SingleScript<GameScript>.I.playerFinishedGameAction += PLayerFinishedGame;
+    }
+    public virtual void Update(float time)
+    {
+
+    }
+
+    public virtual void FinishGame()
+    {
+
+    }
+
+    protected virtual void PlayerScoredCard(string card, int cuPoints)
+    {
+        
+    }
+
+    protected virtual void PLayerFinishedGame()
+    {
+        
+    }
+}

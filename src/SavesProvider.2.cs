@@ -1,0 +1,10 @@
+using System;
+
+[Serializable]
+public abstract class SavesProvider
+{
+    public virtual void SetDeck(string[] deck) { }
+    public virtual void SaveMove(string cardName, float timeSinceStartGame) { }
+    public virtual void MagicUsed() { }
+    public virtual void SaveGame() { }
+}
