@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -144,7 +145,7 @@ public class ActiveQuestsContainer
 
 		if (aQuest == null)
 		{
-			var quest = PlayfabTitleData.Quests.GetQuest (Quest.Type.CountryPass, Quest.TimeType.Lifetime, targetValue: -1);
+			var quest = PlayfabTitleData.Quests.GetQuest (Quest.Type.CountryPass, Quest.TimeType.Lifetime, level: -1);
 			var newAQuest = new ActiveQuest ();
 			newAQuest.targetQuestId = quest.id;
 			newAQuest.curValue = 0;

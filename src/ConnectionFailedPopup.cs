@@ -24,7 +24,7 @@ public class ConnectionFailedPopup : Popup
 	public override void ShowPopup(object param) 
 	{
 		base.ShowPopup(param);
-        if (ApplicationState.state == AppState.InGame && SingleScript<GameScript>.I.State == GameState.Running)
+        if (ApplicationState.state == AppState.InGame && SingleScript<GameScript>.I.State == GameState.Play)
             SingleScript<GameScript>.I.PauseGame(false);
         Init();
 	}

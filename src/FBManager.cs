@@ -226,7 +226,7 @@ public  class  FBManager :  SSingleton<FBManager>
 		}
 	}
 
-	public  void  InviteFriends(System.Action  successCallback)
+	public  void  InviteFriends(System.Action  successCallback = null)
 	{
 		AnalyticsManager.LogEvent(AnalyticsManager.AnalyticsEvents.InviteFriends, null);
 		

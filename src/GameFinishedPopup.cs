@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 
@@ -69,7 +70,7 @@ public class GameFinishedPopup : Popup
 		opponentAllKingsPointsText.text = "0";
 
 		tournamentCountdown.SetText("3");
-		if (SingleScript<GameScript>.I.tournamentStage == TournamentStage.First)
+		if (SingleScript<GameScript>.I.tournamentStage == TournamentStage.Quater)
 		{
 			activeStars.ForEach(g => g.SetActive(false));
 		}
@@ -173,7 +174,7 @@ public class GameFinishedPopup : Popup
 
 	void FinishedTournamentGame(bool isWin)
 	{
-		if (SingleScript<GameScript>.I.tournamentStage == TournamentStage.First)
+		if (SingleScript<GameScript>.I.tournamentStage == TournamentStage.Quater)
 		{
 			tournamentHintsUsedCount = 0;
 			tournamentFreeMagicSpent = 0;

@@ -7,7 +7,7 @@ public static class GameTypeProvider
 {
     private static IEnumerator photonWaitForOpponentCor = null;
     private static bool starGame;
-    public static void ProvideGame(bool star, Action<GameSettings> action, bool checkPvP)
+    public static void ProvideGame(bool star, Action<GameSettings> action, bool checkPvP = true)
     {
         starGame = star;
         chosenAction = action;
@@ -38,7 +38,7 @@ public static class GameTypeProvider
 
         if (!starGame && isRepeaterGame)
         {
-            chosenAction(new GameSettings { type = GameType.Solo, speedModifyer = Tutorial.CurState <= TutorialPart.BeginTransit_4 ? 0.5f : 1f });
+            chosenAction(new GameSettings { type = GameType.Solo, speedModifyer = Tutorial.CurState <= Tutorial.State.StarterPack ? 0.5f : 1f });
             return;
         }
 
@@ -50,9 +50,9 @@ public static class GameTypeProvider
                 {
                     chosenAction(new GameSettings { type = GameType.Solo });
                 }
-                else if (Tutorial.CurState < TutorialPart.BeginTransit_4 || (starGame && isRepeaterGame))
+                else if (Tutorial.CurState < Tutorial.State.StarterPack || (starGame && isRepeaterGame))
                 {
-                    chosenAction(new GameSettings { type = GameType.Solo, writtenGame = popResult, speedModifyer = Tutorial.CurState <= TutorialPart.BeginTransit_4 ? 0.5f : 1f });
+                    chosenAction(new GameSettings { type = GameType.Solo, writtenGame = popResult, speedModifyer = Tutorial.CurState <= Tutorial.State.StarterPack ? 0.5f : 1f });
                 }
                 else
                 {
@@ -77,7 +77,7 @@ public static class GameTypeProvider
         PhotonEventsReceiver.playersConnectedAction -= PlayersConnectedPhotonEventCallback;
         PhotonEventsReceiver.roomCreatedAction -= PhotonRoomCreatedCallback;
         StopPhotonWaitForOpponentCor();
-        SingleScript<NetworkManager>.I.DisconnectPhoton();
+        SingleScript<NetworkManager>.I.DisconnectFromPhoton();
         ChooseSoloGameType();
     }
     private static void StopPhotonWaitForOpponentCor()

@@ -2,6 +2,7 @@ using PlayFab;
 using PlayFab.ClientModels;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 public static class LeaderboardsManager
 {

@@ -147,7 +147,7 @@ public static class MessagesManager
 			select a).ToList<string>();
 	}
 
-	public static void GetMessages(Action<List<MessagesManager.MessageModel>> success, Action fail, bool force)
+	public static void GetMessages(Action<List<MessagesManager.MessageModel>> success, Action fail, bool force = false)
 	{
 		if (force || MessagesManager.RemoteMessages == null)
 		{

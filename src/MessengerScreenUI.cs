@@ -1,6 +1,7 @@
 using Facebook.Unity;
 using Hello;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class MessengerScreenUI : ScreenUI

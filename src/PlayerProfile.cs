@@ -183,7 +183,7 @@ public class PlayerProfile
                     playerData.wtProgress.AddCountries();
                 }
 
-                if (playerData.tutorialState != Tutorial.State.NotStarted && playerData.tutorialState > Tutorial.CurState)
+                if (playerData.tutorialState != Tutorial.State.BaseRules && playerData.tutorialState > Tutorial.CurState)
                 {
                     Tutorial.CurState = Tutorial.State.FinalDone;
                 }
@@ -682,7 +682,7 @@ public class PlayerProfile
         }
     }
 
-    public static void GameFinished(bool tournamentGame, bool won)
+    public static void GameFinished(bool tournamentGame, bool won = false)
     {
         ++playerData.gamesCount;
         if (won)

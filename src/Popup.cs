@@ -40,7 +40,7 @@ public class Popup : MonoBehaviour
 		}
 	}
 
-    public static void ShowPopup(PopupType type, object param)
+    public static void ShowPopup(PopupType type, object param = null)
     {
         if (!popups.ContainsKey(type)) return;
         if (curPopup != null) curPopup.ClosePopup();

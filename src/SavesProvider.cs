@@ -1,4 +1,7 @@
-public class SavesProvider
+using System;
+
+[Serializable]
+public abstract class SavesProvider
 {
     public virtual void SetDeck(string[] deck)
     {

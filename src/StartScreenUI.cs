@@ -201,7 +201,7 @@ public class StartScreenUI : ScreenUI
             return;
         }
 
-        if (Tutorial.CurState == TutorialStateKey.SkipAble &&
+        if (Tutorial.CurState == Tutorial.State.BaseRules &&
             Tutorial.TryShowBaseRules(delegate { StartTraining(); })) return;
 
         SoundController.PlaySound(AudioClipName.cards_button_click01);

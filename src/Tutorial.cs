@@ -282,14 +282,14 @@ public class Tutorial : SSingleton<Tutorial>
         return false;
     }
 
-    public static bool TryShowAfterMagicContest(bool onlyCheck = false)
+    public static bool TryShowAfterMagicContest(bool startingTutorial = false)
     {
         if (CurState == State.MagicContest || CurState == State.Levels)
             CurState = State.StarterPack;
 
         if (CurState != State.StarterPack)
             return false;
-        if (onlyCheck)
+        if (startingTutorial)
             return true;
 
         System.Action closeAction = () =>

@@ -62,7 +62,7 @@ public class UIAvatar : MonoBehaviour
 				typeLayouts[t].SetActive(false);
 	}
 
-    public void SetPlayer(UIAvatarModel model, bool needSelection) 
+    public void SetPlayer(UIAvatarModel model, bool needSelection = false) 
 	{
         avaModel = model;
 		gameObject.SetActive(true);

@@ -1,0 +1,6 @@
+public enum AppState
+{
+    Start,
+    Login,
+    InGame
+}

@@ -1,0 +1,4 @@
+public static class ApplicationState
+{
+    public static AppState state = AppState.Start;
+}

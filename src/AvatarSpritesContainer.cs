@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class AvatarSpritesContainer : SingleScript<AvatarSpritesContainer>
+{
+    public Sprite[] avatars;
+}

@@ -1,0 +1,10 @@
+public enum BadgeType
+{
+    None,
+    Rookie,
+    Amateur,
+    Pro,
+    Expert,
+    Master,
+    Legend
+}

@@ -1,0 +1,4 @@
+public class ELOResult
+{
+    public int rating;
+}

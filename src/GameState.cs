@@ -1,0 +1,11 @@
+public enum GameState
+{
+    Waiting,
+    Play,
+    Paused,
+    Won,
+    Lost,
+    Draw,
+    PlayerWon,
+    OpponentWon
+}

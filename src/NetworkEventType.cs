@@ -1,0 +1,7 @@
+public enum NetworkEventType : byte
+{
+    GameStarted = 0,
+    CardScored = 1,
+    OpponentFinishedGame = 2,
+    AllKingsGot = 3
+}

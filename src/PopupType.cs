@@ -1,0 +1,25 @@
+public enum PopupType
+{
+    None,
+    Balloon,
+    CityBriefing,
+    ConnectionFailed,
+    EndGame,
+    ExitConfirmation,
+    GameFinished,
+    HintsEnded,
+    HintsOverload,
+    LostWait,
+    MagicContest,
+    NoMovesHint,
+    PurchaseWaiting,
+    Quests,
+    RateApp,
+    Settings,
+    SoloSettingsPopup,
+    StarterPack,
+    Subscription,
+    TournamentWon,
+    Tutorial,
+    UserInvitation
+}

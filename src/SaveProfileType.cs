@@ -1,0 +1,6 @@
+public enum SaveProfileType
+{
+    Inventory,
+    WT,
+    Quests
+}

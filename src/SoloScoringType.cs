@@ -1,0 +1,12 @@
+public enum SoloScoringType
+{
+    WasteToFoundation,
+    TableToFoundation,
+    WasteToTable,
+    FlipTable,
+    RecycleWaste,
+    Every30Sec,
+    FoundationToTable,
+    Undo,
+    BaseBonusForTime
+}
