@@ -22,9 +22,11 @@ namespace UnityEngine.Networking
     internal static class Http
     {
         static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseProxy = false }) { Timeout = Timeout.InfiniteTimeSpan };
+        public static int InFlight;
 
         public static void Send(string method, string url, byte[] body, Dictionary<string, string> headers, int timeout, Action<HttpAnswer> done)
         {
+            Interlocked.Increment(ref InFlight);
             Task.Run(async () =>
             {
                 var a = new HttpAnswer();
@@ -69,6 +71,7 @@ namespace UnityEngine.Networking
                     a.failure = e.Message;
                 }
                 EngineLoop.Post(() => done(a));
+                Interlocked.Decrement(ref InFlight);
             });
         }
 

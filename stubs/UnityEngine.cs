@@ -330,6 +330,9 @@ namespace UnityEngine
 
         public static void Step(float dt = 1f / 30f)
         {
+            // A request on this machine answers within the frame it was sent in (waiting at most 5 s of real time).
+            for (var until = DateTime.UtcNow.AddSeconds(5); UnityEngine.Networking.Http.InFlight > 0 && DateTime.UtcNow < until; )
+                System.Threading.Thread.Sleep(1);
             Time.frameCount++;
             Time.unscaledDeltaTime = dt;
             Time.deltaTime = dt * Time.timeScale;

@@ -1,0 +1,212 @@
+// The start: does Unity's part (the scene, the frames, the input) for the game's code, on the stand-in engine and back end.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using MLab.StandIn;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using PlayFab.StandIn;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+public class Session
+{
+    public MLabServer MLab { get; private set; }
+
+    // The back end of every player under `data`, and the device of `player` in its subfolder.
+    public void StartBackend(string data, string player)
+    {
+        PlayFabServer.Start(data);
+        var settings = JObject.Parse(PlayFabServer.TitleData["Settings"]);
+        MLab = new MLabServer(Path.Combine(data, "mlab.json"), (string)settings["MLabKey"]);
+        MLab.Start();
+        settings["MLabBaseUrl"] = MLab.BaseUrl;
+        PlayFabServer.TitleData["Settings"] = settings.ToString(Formatting.None);
+        Application.persistentDataPath = Path.Combine(data, "players", player);
+    }
+
+    public void StartScene(bool solo)
+    {
+        Scene.Build(solo);
+        EngineLoop.Step();
+    }
+
+    public string Run(string line)
+    {
+        var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0)
+            return "";
+        switch (words[0])
+        {
+            case "click":
+                Click(words[1], words.Length > 2 ? words[2] : null);
+                break;
+            case "tap":
+                Tap(words[1]);
+                break;
+            case "drag":
+                Drag(words[1], words[2]);
+                break;
+            case "type":
+                var target = Target(words[1].Split('.')[0]);
+                Scene.Field<TMP_InputField>(target, words[1].Split('.')[1]).text = words.Length > 2 ? words[2] : "";
+                break;
+            case "wait":
+                EngineLoop.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
+                return "";
+            case "show":
+                return Show();
+            default:
+                return "unknown command: " + words[0] + "\n";
+        }
+        EngineLoop.Run(0.5f);
+        return "";
+    }
+
+    // `Type.Method` or `Type#n.Method`: the n-th active component of that type (0 first).
+    static Component Target(string name)
+    {
+        var parts = name.Split('#');
+        var type = typeof(GameScript).Assembly.GetType(parts[0]) ?? throw new ArgumentException("no type " + parts[0]);
+        var all = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().ToList();
+        int index = parts.Length > 1 ? int.Parse(parts[1]) : 0;
+        if (index >= all.Count)
+            throw new ArgumentException("no active " + name);
+        return all[index];
+    }
+
+    static void Click(string what, string arg)
+    {
+        int dot = what.LastIndexOf('.');
+        string typeName = what.Substring(0, dot), methodName = what.Substring(dot + 1);
+        var type = typeof(GameScript).Assembly.GetType(typeName.Split('#')[0]) ?? throw new ArgumentException("no type " + typeName);
+        var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+            .Where(m => m.Name == methodName).OrderBy(m => m.GetParameters().Length == (arg == null ? 0 : 1) ? 0 : 1).First();
+        var parameters = method.GetParameters();
+        var args = parameters.Select((p, i) => i == 0 && arg != null ? Convert(arg, p.ParameterType)
+            : p.HasDefaultValue ? p.DefaultValue : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray();
+        method.Invoke(method.IsStatic ? null : Target(typeName), args);
+    }
+
+    static object Convert(string text, Type type)
+    {
+        if (type.IsEnum)
+            return Enum.Parse(type, text);
+        if (type == typeof(object))
+            return text;
+        return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+    }
+
+    static Pile PileOf(string name)
+    {
+        return SingleScript<GameScript>.I.piles[Enum.Parse<PileType>(name)];
+    }
+
+    static Card CardOf(string name)
+    {
+        return SingleScript<GameScript>.I.piles.Values.SelectMany(p => p.GetCardList()).FirstOrDefault(c => c.Name == name)
+            ?? throw new ArgumentException("no card " + name);
+    }
+
+    // A point on the card's top edge: the part of it that a card above it on a table pile leaves in sight.
+    static Vector2 Grip(Card card)
+    {
+        var t = card.view.transform;
+        return (Vector2)t.position + new Vector2(0, (Scene.CardSize.y / 2 - 5) * t.lossyScale.y);
+    }
+
+    static PointerEventData Pointer(Vector2 position, Vector2 delta)
+    {
+        return new PointerEventData(EventSystem.current) { position = position, pressPosition = position, delta = delta };
+    }
+
+    static void Tap(string name)
+    {
+        if (name == "deck")
+        {
+            var deck = PileOf("Deck");
+            if (deck.CardsCount == 0)
+            {
+                var back = deck.view.backs[PileType.Deck];
+                back.GetComponent<TurnDeck>().OnPointerClick(Pointer(back.transform.position, Vector2.zero));
+                return;
+            }
+            name = deck.LastCard.Name;
+        }
+        var drag = CardOf(name).view.GetComponent<DragCard>();
+        var e = Pointer(Grip(CardOf(name)), Vector2.zero);
+        drag.OnPointerDown(e);
+        drag.OnPointerUp(e);
+    }
+
+    static void Drag(string name, string pileName)
+    {
+        var card = CardOf(name);
+        var pile = PileOf(pileName);
+        var drag = card.view.GetComponent<DragCard>();
+        Vector2 from = Grip(card);
+        Vector2 to = pile.CardsCount > 0 ? (Vector2)pile.LastCard.view.transform.position : (Vector2)pile.view.transform.position;
+        drag.OnPointerDown(Pointer(from, Vector2.zero));
+        var e = Pointer(to, to - from);
+        drag.OnDrag(e);
+        drag.OnPointerUp(e);
+    }
+
+    static string PathOf(Transform t)
+    {
+        var names = new System.Collections.Generic.List<string>();
+        for (; t != null && t.parent != null; t = t.parent)
+            names.Insert(0, t.name);
+        return string.Join("/", names);
+    }
+
+    public static string Show()
+    {
+        var s = new StringBuilder();
+        s.AppendLine("screen: " + (ScreenUI.runtime == null ? "none" : ScreenUI.runtime.GetType().Name));
+        s.AppendLine("popup: " + (Popup.CurrentPopup == null ? "none" : Popup.CurrentPopup.GetType().Name));
+        foreach (var label in UnityEngine.Object.FindObjectsOfType<TMP_Text>().Where(l => l.isActiveAndEnabled && !string.IsNullOrEmpty(l.text)))
+            s.AppendLine("  " + PathOf(label.transform) + ": " + label.text.Replace("\n", " | "));
+        var game = SingleScript<GameScript>.I;
+        if (game != null && game.piles.Count > 0 && (ScreenUI.IsCurrent(ScreenType.Game) || game.isSoloGame))
+        {
+            s.AppendLine($"points: {game.PlayerPoints}  opponent: {game.OpponentPoints}  state: {game.State}");
+            foreach (var pile in game.piles.OrderBy(p => p.Key))
+                s.AppendLine($"  {pile.Key,-15} " + string.Join(" ", pile.Value.GetCardList().Select(c => c.IsVisible ? c.Name : "##")));
+        }
+        return s.ToString();
+    }
+
+    public static void Main(string[] args)
+    {
+        string data = Path.Combine(Environment.CurrentDirectory, "host-data"), player = "player1";
+        for (int i = 0; i < args.Length; i++)
+        {
+            if (args[i] == "--data")
+                data = args[++i];
+            else if (args[i] == "--player")
+                player = args[++i];
+        }
+        var session = new Session();
+        session.StartBackend(Path.GetFullPath(data), player);
+        session.StartScene(args.Contains("solo"));
+        string line;
+        while (!Application.QuitRequested && (line = Console.ReadLine()) != null)
+        {
+            Console.WriteLine("> " + line);
+            try
+            {
+                Console.Write(session.Run(line));
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("error: " + (e.InnerException ?? e).Message);
+            }
+        }
+        session.MLab.Stop();
+    }
+}
