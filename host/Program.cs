@@ -168,7 +168,8 @@ public class Session
     {
         var s = new StringBuilder();
         s.AppendLine("screen: " + (ScreenUI.runtime == null ? "none" : ScreenUI.runtime.GetType().Name));
-        s.AppendLine("popup: " + (Popup.CurrentPopup == null ? "none" : Popup.CurrentPopup.GetType().Name));
+        s.AppendLine("popup: " + (Popup.CurrentPopup == null ? "none" : Popup.CurrentPopup.GetType().Name + " " + string.Join(" ", Popup.CurrentPopup.GetComponentsInChildren<Transform>()
+            .Where(t => t.parent == Popup.CurrentPopup.transform && t.gameObject.activeSelf && t.GetComponent<TMP_Text>() == null).Select(t => "[" + t.name + "]"))));
         foreach (var label in UnityEngine.Object.FindObjectsOfType<TMP_Text>().Where(l => l.isActiveAndEnabled && !string.IsNullOrEmpty(l.text)))
             s.AppendLine("  " + PathOf(label.transform) + ": " + label.text.Replace("\n", " | "));
         var game = SingleScript<GameScript>.I;

@@ -1,6 +1,6 @@
 public enum GameType
 {
-    PvP,
+    Solo,
     PvC,
-    Solo
+    PvP
 }

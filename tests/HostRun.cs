@@ -1,0 +1,49 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Runs the start (host/) as a player would: a process fed typed lines, its printout returned.
+public static class HostRun
+{
+    public static string NewData()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "solitaire-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    public static string Run(string data, string input, string player = "player1", bool solo = false)
+    {
+        var host = Path.Combine(AppContext.BaseDirectory, "Host.dll");
+        var start = new ProcessStartInfo("dotnet", $"\"{host}\" --data \"{data}\" --player {player}" + (solo ? " solo" : ""))
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            UseShellExecute = false,
+        };
+        using (var process = Process.Start(start))
+        {
+            process.StandardInput.Write(input.Replace("; ", "\n") + "\n");
+            process.StandardInput.Close();
+            var output = process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(120000));
+            return output;
+        }
+    }
+
+    // The printout of the last `show`.
+    public static string LastShow(string output)
+    {
+        return output.Substring(output.LastIndexOf("> show", StringComparison.Ordinal));
+    }
+
+    public static string[] Pile(string show, string pile)
+    {
+        var line = show.Split('\n').First(l => l.Trim().StartsWith(pile + " ", StringComparison.Ordinal) || l.Trim() == pile);
+        return line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray();
+    }
+}
