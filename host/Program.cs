@@ -55,6 +55,9 @@ public class Session
                 var target = Target(words[1].Split('.')[0]);
                 Scene.Field<TMP_InputField>(target, words[1].Split('.')[1]).text = words.Length > 2 ? words[2] : "";
                 break;
+            case "backend":
+                PlayFabServer.Reachable = MLab.Reachable = words[1] == "on";
+                return "";
             case "wait":
                 EngineLoop.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
                 return "";

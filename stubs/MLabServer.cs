@@ -27,6 +27,24 @@ namespace MLab.StandIn
 
         public string BaseUrl { get; private set; }
 
+        // False: the server stops listening, as a back end that can't be reached.
+        public bool Reachable
+        {
+            get { return listener.IsListening; }
+            set
+            {
+                if (value == listener.IsListening)
+                    return;
+                if (!value)
+                {
+                    listener.Stop();
+                    return;
+                }
+                listener.Start();
+                new Thread(Serve) { IsBackground = true }.Start();
+            }
+        }
+
         public MLabServer(string dataFile, string apiKey)
         {
             this.dataFile = dataFile;
