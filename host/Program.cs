@@ -56,7 +56,20 @@ public class Session
                 Scene.Field<TMP_InputField>(target, words[1].Split('.')[1]).text = words.Length > 2 ? words[2] : "";
                 break;
             case "backend":
-                PlayFabServer.Reachable = MLab.Reachable = words[1] == "on";
+                if (words[1] == "pvp")
+                    PlayFabServer.SetCanStartPvP(words[2] == "on");
+                else
+                    PlayFabServer.Reachable = MLab.Reachable = words[1] == "on";
+                return "";
+            case "photon": // acts as the other client: `photon join`, `photon <event code> [json array]`
+                if (words[1] == "join")
+                    Photon.Pun.UtilityScripts.PhotonStandIn.JoinOtherPlayer();
+                else
+                    Photon.Pun.UtilityScripts.PhotonStandIn.RaiseFromOther(byte.Parse(words[1]), EventContent(words.Length > 2 ? words[2] : null));
+                break;
+            case "facebook": // the device's stand-in account: `facebook <id> <name> [friend ids, comma-separated]`
+                var fb = (words.Length > 2 ? words[2] : "").Split(' ');
+                Facebook.Unity.FBStandIn.Account = new Facebook.Unity.FBStandIn.Person { Id = words[1], Name = fb[0], PictureUrl = "https://graph.facebook.com/" + words[1] + "/picture", FriendIds = fb.Skip(1).SelectMany(f => f.Split(',')).ToList() };
                 return "";
             case "wait":
                 EngineLoop.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
@@ -68,6 +81,15 @@ public class Session
         }
         EngineLoop.Run(0.5f);
         return "";
+    }
+
+    // A JSON array as Photon hands it on: string[] (a deck) or object[] of strings and ints.
+    static object EventContent(string json)
+    {
+        if (json == null)
+            return null;
+        var items = JArray.Parse(json).Select(v => v.Type == JTokenType.Integer ? (object)(int)v : (string)v).ToArray();
+        return items.All(i => i is string) ? items.Cast<string>().ToArray() : items;
     }
 
     // `Type.Method` or `Type#n.Method`: the n-th active component of that type (0 first).
@@ -87,6 +109,11 @@ public class Session
         int dot = what.LastIndexOf('.');
         string typeName = what.Substring(0, dot), methodName = what.Substring(dot + 1);
         var type = typeof(GameScript).Assembly.GetType(typeName.Split('#')[0]) ?? throw new ArgumentException("no type " + typeName);
+        if (type.GetField(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null && Scene.Field<object>(Target(typeName), methodName) is UnityEngine.UI.Button button)
+        {
+            button.OnPointerClick(null); // a button whose listeners the code adds itself
+            return;
+        }
         var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
             .Where(m => m.Name == methodName).OrderBy(m => m.GetParameters().Length == (arg == null ? 0 : 1) ? 0 : 1).First();
         var parameters = method.GetParameters();
@@ -175,10 +202,28 @@ public class Session
             .Where(t => t.parent == Popup.CurrentPopup.transform && t.gameObject.activeSelf && t.GetComponent<TMP_Text>() == null).Select(t => "[" + t.name + "]"))));
         foreach (var label in UnityEngine.Object.FindObjectsOfType<TMP_Text>().Where(l => l.isActiveAndEnabled && !string.IsNullOrEmpty(l.text)))
             s.AppendLine("  " + PathOf(label.transform) + ": " + label.text.Replace("\n", " | "));
+        if (PhotonNetwork.connected)
+            s.AppendLine("photon: connected, room " + (PhotonNetwork.room == null ? "none" : PhotonNetwork.room.PlayerCount + "/" + PhotonNetwork.room.MaxPlayers));
+        if (Photon.Pun.UtilityScripts.PhotonStandIn.Sent.Count > 0)
+            s.AppendLine("photon sent: " + string.Join("; ", Photon.Pun.UtilityScripts.PhotonStandIn.Sent.Select(e => (NetworkEventType)e.Key + " " + (e.Value is string[] d ? "deck of " + d.Length : JsonConvert.SerializeObject(e.Value)))));
+        foreach (var ava in UnityEngine.Object.FindObjectsOfType<UIAvatar>().Where(a => a.isActiveAndEnabled))
+            s.AppendLine("  " + PathOf(ava.transform) + ": avatar " + Scene.Field<UnityEngine.UI.Image>(ava, "avatar").sprite?.name);
+        if (Application.OpenedUrls.Count > 0)
+            s.AppendLine("opened: " + Application.OpenedUrls.Last());
+        if (AppodealController.Exists && AppodealController.I.Shown.Count > 0)
+            s.AppendLine("ads shown: " + string.Join(" ", AppodealController.I.Shown));
+        if (Firebase.Analytics.FirebaseAnalytics.LoggedEvents.Count > 0)
+            s.AppendLine("analytics: " + string.Join(" ", Firebase.Analytics.FirebaseAnalytics.LoggedEvents.Select(e => e.Name)));
+        foreach (var city in UnityEngine.Object.FindObjectsOfType<WTCityItem>())
+            s.AppendLine($"  city {Scene.Field<TMP_Text>(city, "cityName").text}: " + (Scene.Field<GameObject>(city, "lockObject").activeSelf ? "locked" : "open")
+                + ", stars " + Scene.Field<System.Collections.Generic.List<GameObject>>(city, "stars").Count(star => star.activeSelf));
         var game = SingleScript<GameScript>.I;
         if (game != null && game.piles.Count > 0 && (ScreenUI.IsCurrent(ScreenType.Game) || game.isSoloGame))
         {
             s.AppendLine($"points: {game.PlayerPoints}  opponent: {game.OpponentPoints}  state: {game.State}");
+            // The hint's flight lasts half a second: the hints shown since the last move stand for it.
+            foreach (var hint in GameScreenUI.runtime == null ? new System.Collections.Generic.List<HintViewModel>() : Scene.Field<System.Collections.Generic.List<HintViewModel>>(GameScreenUI.runtime, "prevHints"))
+                s.AppendLine("hint: " + string.Join(" ", hint.cardNames) + " -> " + hint.targetPile.Type);
             foreach (var pile in game.piles.OrderBy(p => p.Key))
                 s.AppendLine($"  {pile.Key,-15} " + string.Join(" ", pile.Value.GetCardList().Select(c => c.IsVisible ? c.Name : "##")));
         }
@@ -197,6 +242,7 @@ public class Session
         }
         var session = new Session();
         session.StartBackend(Path.GetFullPath(data), player);
+        Scene.ThreeCard = args.Contains("three");
         session.StartScene(args.Contains("solo"));
         string line;
         while (!Application.QuitRequested && (line = Console.ReadLine()) != null)

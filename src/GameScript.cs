@@ -725,9 +725,8 @@ public class GameScript : SingleScript<GameScript>
             if(threeCard)
             {
                 ((PileWaste)piles[PileType.Waste]).Collapse();
-                piles[PileType.Deck].LastCard.view.GetComponent<DragCard>().FlyToPile(piles[PileType.Waste]);
-                piles[PileType.Deck].LastCard.view.GetComponent<DragCard>().FlyToPile(piles[PileType.Waste]);
-                piles[PileType.Deck].LastCard.view.GetComponent<DragCard>().FlyToPile(piles[PileType.Waste]);
+                for (int i = 0; i < 3 && piles[PileType.Deck].CardsCount > 0; i++)
+                    piles[PileType.Deck].LastCard.view.GetComponent<DragCard>().FlyToPile(piles[PileType.Waste]);
             }
             else
             {

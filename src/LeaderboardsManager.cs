@@ -223,12 +223,12 @@ public static class LeaderboardsManager
                 {
                     if (CachedLeaderboards.Friends != null)
                     {
-                        CachedLeaderboards.Friends.Do((a) => a.score += score);
+                        CachedLeaderboards.Friends.Where(a => a.IsCurrentPlayer).Do((a) => a.score += score);
                     }
 
                     if (CachedLeaderboards.Global != null)
                     {
-                        CachedLeaderboards.Global.Do((a) => a.score += score);
+                        CachedLeaderboards.Global.Where(a => a.IsCurrentPlayer).Do((a) => a.score += score);
                     }
                 }
             },

@@ -74,7 +74,7 @@ public class MagicContestProgress : MonoBehaviour
         {
             curTime += Time.deltaTime;
             float target = start + diff * Mathf.Clamp01(curTime / animationTime);
-            if (target > 1)
+            if (target >= 1)
             {
                 milestones[curMilestoneIndex].SetProgressWidth(1f);
                 MessagesManager.SendSelfGift(MessagesManager.ContentType.Magic, WeeklyContest.milestones[curMilestoneIndex].magicReward, false);

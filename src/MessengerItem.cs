@@ -128,6 +128,7 @@ public class MessengerItem : MonoBehaviour
                     return;
 
                 avaModel.badge = (BadgeType)visInfo.__badge;
+                avaModel.name = visInfo.playerName;
                 if (!string.IsNullOrEmpty(visInfo.avatarURL))
                 {
                     ImagesLoader.I.LoadImage(visInfo.avatarURL,

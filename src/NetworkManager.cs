@@ -30,6 +30,7 @@ public class NetworkManager : SingleScript<NetworkManager>, IPunCallbacks
             PlayFabClientAPI.GetTitleData(new GetTitleDataRequest(), titleData =>
             {
                 PlayfabTitleData.Init(titleData.Data);
+                MessagesManager.TryGetMessages();
                 PlayerProfile.InitPlayerProfile();
             }, LoginFailed);
         }, LoginFailed);

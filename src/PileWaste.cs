@@ -42,13 +42,9 @@ public class PileWaste : Pile
             }
         }
     }
+    // The shown cards lie down at the waste's place on its next drawing (DragCard.FlyToPos took them out of the pile for good).
     public void Collapse ()
     {
-        for (int i = CardsCount - 1; i >= CardsCount - showingCardCount && i >= 0; i--)
-        {
-            Debug.Log("COLLAPSING " + i + " card of " + CardsCount);
-            cards[i].view.GetComponent<DragCard>().FlyToPos(view.transform.position, -1);
-        }
         showingCardCount = 0;
     }
 

@@ -1112,7 +1112,7 @@ public class PlayerProfile
 
         SingleScript<CloudScript>.I.GetCurrentPlayerProfile(prof =>
         {
-            int curVal = Mathf.Max(0, prof.hintsCount + curDelta);
+            int curVal = Mathf.Clamp(prof.hintsCount + curDelta, 0, MaxHintsCount);
 
             SSingleton<MLabCalls>.I.UpdateDocument(MLabCalls.Collection.SKUsers, SingleScript<NetworkManager>.I.PlayFabId, JsonWrapper.SerializeObject(new MLabHintsModel(curVal)), () =>
             {

@@ -16,6 +16,7 @@ public class PlayfabSavesProvider : SavesProvider
         gameDeck = String.Join(";",deck);
         gameDeckHash = Hash.GetHashString(gameDeck);
         moves = new List<Move>();
+        magicUsedCount = 0;
     }
 
     public override void SaveMove(string cardName, float timeSinceStartGame)

@@ -67,7 +67,7 @@ public class TournamentWonPopup : Popup
 	public override void ShowPopup(object param)
 	{
 		base.ShowPopup(param);
-		PlayerProfile.UnlockTournament();
+		PlayerProfile.UnlockTournament(true);
 		int nextRecord = contest.Init(PlayerProfile.Score - PlayerProfile.curTournamentPoints);
 		playerScore.text = PlayerProfile.Score.ToString() + ((nextRecord != -1) ? ("/" + nextRecord) : string.Empty);
 		curPoints.text = PlayerProfile.curTournamentPoints.ToString();

@@ -28,7 +28,7 @@ public class WrittenGameOpponent : ComputerOpponent
         base.Update(time);
         
         var toDeleteRealList = new List<Move>();
-        gameMoves.ForEach(
+        realMoves.ForEach(
             m =>
             {
                 if (time >= m.time)
@@ -43,7 +43,7 @@ public class WrittenGameOpponent : ComputerOpponent
             }
         );
 
-        toDeleteRealList.ForEach(m => gameMoves.Remove(m));
+        toDeleteRealList.ForEach(m => realMoves.Remove(m));
     }
 
     void ModifyMoves(float baseSpeedModifyer)

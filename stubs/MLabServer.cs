@@ -105,11 +105,18 @@ namespace MLab.StandIn
                 }
 
                 byte[] bytes = Encoding.UTF8.GetBytes(body);
-                ctx.Response.StatusCode = status;
-                ctx.Response.ContentType = "application/json;charset=utf-8";
-                ctx.Response.ContentLength64 = bytes.Length;
-                ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                ctx.Response.Close();
+                try
+                {
+                    ctx.Response.StatusCode = status;
+                    ctx.Response.ContentType = "application/json;charset=utf-8";
+                    ctx.Response.ContentLength64 = bytes.Length;
+                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    ctx.Response.Close();
+                }
+                catch (Exception)
+                {
+                    // the server was stopped, or the client went away, while answering
+                }
             }
         }
 
@@ -154,7 +161,7 @@ namespace MLab.StandIn
 
                 case "PUT":
                     JObject change = (JObject)Parse(ReadBody(request));
-                    if (doc == null && query["u"] != "true")
+                    if (doc == null && query["u"] != "true" && change["$set"] != null) // a whole document put by its _id is created, as mLab does
                     {
                         body = NotFound;
                         return 404;

@@ -136,7 +136,7 @@ namespace UnityEngine.EventSystems
         {
             raycastResults.Clear();
             var hits = new List<GameObject>();
-            foreach (var root in EngineLoop.roots.ToArray())
+            foreach (var root in EngineLoop.roots.ToArray().Where(r => r.GetComponent<Canvas>() != null)) // graphics are drawn and hit on a canvas only
                 Collect(root, eventData.position, hits);
             for (int i = hits.Count - 1; i >= 0; i--)
                 raycastResults.Add(new RaycastResult { gameObject = hits[i], depth = i, index = raycastResults.Count, screenPosition = eventData.position, worldPosition = eventData.position });

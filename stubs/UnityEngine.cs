@@ -1739,9 +1739,17 @@ namespace UnityEngine
         }
     }
 
+    public class AnimationEvent
+    {
+        public string functionName;
+        public float time;
+    }
+
     public class AnimationClip : Object
     {
         public float length;
+        public AnimationEvent[] events = new AnimationEvent[0];
+        public void AddEvent(AnimationEvent e) => events = events.Append(e).ToArray();
         public void SampleAnimation(GameObject go, float time) { }
     }
 
@@ -1749,7 +1757,14 @@ namespace UnityEngine
     {
         public AnimationClip clip;
         public bool isPlaying => false;
-        public bool Play() => true;
+        // Nothing moves; the clip's events call their methods on this object's scripts at their times.
+        public bool Play()
+        {
+            foreach (var e in clip?.events ?? new AnimationEvent[0])
+                foreach (var script in GetComponents<MonoBehaviour>().Where(m => EngineLoop.FindMethod(m.GetType(), e.functionName, Type.EmptyTypes) != null))
+                    script.Invoke(e.functionName, e.time);
+            return true;
+        }
         public bool Play(string animation) => true;
         public void Stop() { }
         public void Rewind() { }

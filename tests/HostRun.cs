@@ -46,4 +46,28 @@ public static class HostRun
         var line = show.Split('\n').First(l => l.Trim().StartsWith(pile + " ", StringComparison.Ordinal) || l.Trim() == pile);
         return line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray();
     }
+
+    // The start with its input kept open, for a test that reads `show` before it types on: each call types lines and returns what they printed.
+    public sealed class Live : IDisposable
+    {
+        readonly Process host;
+        public Live(string data) => host = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Host.dll")}\" --data \"{data}\"")
+            { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false });
+
+        public string Do(string lines)
+        {
+            host.StandardInput.Write(lines.Replace("; ", "\n") + "\nwait 0\n");
+            host.StandardInput.Flush();
+            var text = "";
+            for (string line; (line = host.StandardOutput.ReadLine()) != "> wait 0"; )
+                text += (line ?? throw new InvalidOperationException(text)) + "\n";
+            return text;
+        }
+
+        public void Dispose()
+        {
+            host.StandardInput.Close();
+            host.WaitForExit(20000);
+        }
+    }
 }

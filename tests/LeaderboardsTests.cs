@@ -1,0 +1,85 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+public class LeaderboardsTests
+{
+    static string Named(string name)
+    {
+        return "wait 2; click StartScreenUI.StartTraining; type UserInvitationPopup.input " + name + "; click UserInvitationPopup.OkButton; wait 1; ";
+    }
+
+    // (name, score, rank) of each entry on the shown board, top first.
+    static string[] Board(string show)
+    {
+        return Regex.Matches(show, @"names0: (\w+)\s+\S+scoreLabels0: (\d+)\s+\S+lbl_rank: (\d+)").Select(m => m.Groups[1] + " " + m.Groups[2] + " " + m.Groups[3]).ToArray();
+    }
+
+    [Fact]
+    public void BoardListsPlayersByWeeklyScoreAndCachedBoardMovesOnlyThePlayer()
+    {
+        var data = HostRun.NewData();
+        HostRun.Run(data, Named("Alice") + "click PlayerProfile.AddScore 700; wait 1", "alice");
+        var output = HostRun.Run(data, Named("Bob") + "click PlayerProfile.AddScore 900; wait 1; click StartScreenUI.ShowRatingScreen; wait 1; show; "
+            + "click LeaderboardsScreenUI.Btn_Back; click PlayerProfile.AddScore 100; wait 1; click StartScreenUI.ShowRatingScreen; wait 1; show", "bob");
+        var shows = output.Split("> show");
+        Assert.Contains("screen: LeaderboardsScreenUI", shows[1]);
+        Assert.Matches(@"lbl_timeLeft: \d d \d+ h \d+ m", shows[1]);
+        Assert.Equal(new[] { "Bob 900 1", "Alice 700 2" }, Board(shows[1]));
+        Assert.Equal(new[] { "Bob 1000 1", "Alice 700 2" }, Board(shows[2]));
+
+        var again = HostRun.LastShow(HostRun.Run(data, "wait 2; show", "bob"));
+        Assert.Contains("scoreLabels0: 1000", again);
+    }
+
+    [Fact]
+    public void ContestPopupShowsNextMilestoneAndOpensOnStartAfterAWeeklyReset()
+    {
+        var data = HostRun.NewData();
+        var output = HostRun.Run(data, "wait 2; click PlayerProfile.AddScore 900; wait 1; click StartScreenUI.ShowRatingScreen; wait 1; "
+            + "click LeaderboardsScreenUI.Btn_ContestRules; show; click MagicContestPopup.CloseButton; click LeaderboardsScreenUI.Btn_Back; show");
+        var shows = output.Split("> show");
+        Assert.Contains("popup: MagicContestPopup", shows[1]);
+        Assert.Contains("playerScore: 900/1500", shows[1]);
+        Assert.Contains("curReward: 2", shows[1]);
+        Assert.Matches(@"timeText: \dd \d+h \d+m", shows[1]);
+        Assert.Contains("popup: none", shows[2]);
+
+        var prefs = Path.Combine(data, "players", "player1", "PlayerPrefs.json");
+        File.WriteAllText(prefs, Regex.Replace(File.ReadAllText(prefs), "\"CurContestResetTime\": \"[^\"]*\"", "\"CurContestResetTime\": \"01/01/2001 00:00:00\""));
+        var start = HostRun.LastShow(HostRun.Run(data, "wait 2; click StartScreenUI.ShowRatingScreen; wait 1; click LeaderboardsScreenUI.Btn_Back; show"));
+        Assert.Contains("screen: StartScreenUI", start);
+        Assert.Contains("popup: MagicContestPopup", start);
+        Assert.Contains("playerScore: 900/1500", start);
+    }
+
+    [Fact]
+    public void DuplicatedRanksMoveOnKeepingJumps()
+    {
+        var board = new LeaderboardsManager.Leaderboard();
+        foreach (int rank in new[] { 1, 1, 1, 5, 5, 4 })
+            board.Add(new LeaderboardsManager.LeaderboardEntry { rank = rank });
+        typeof(LeaderboardsManager).GetMethod("HandleDuplicatedRanks", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { board });
+        Assert.Equal(new[] { 1, 2, 3, 5, 6, 7 }, board.Select(a => a.rank));
+    }
+
+    [Fact]
+    public void WonTournamentPassingMilestonesSendsTheirMagicAsSelfGifts()
+    {
+        EngineLoop.Reset();
+        var session = new Session();
+        session.StartBackend(HostRun.NewData(), "p");
+        session.StartScene(false);
+        EngineLoop.Run(2);
+        PlayerProfile.curTournamentPoints = 1500;
+        PlayerProfile.AddScore(1500);
+        Popup.ShowPopup(PopupType.TournamentWon);
+        EngineLoop.Run(10);
+        var gifts = MessagesManager.LocalMessages.Where(m => !m.IsDailyReward() && m.contentType == MessagesManager.ContentType.Magic);
+        Assert.Equal(new[] { 1, 2 }, gifts.Select(m => m.count));
+        Assert.Contains("contest/curReward: 3", Session.Show());
+    }
+}
