@@ -132,7 +132,7 @@ public class PlayerProfile
                 playerData.subscriptionMagicOn = data.subscriptionMagicOn;
                 playerData.autoFlyToSuitEnabled = data.autoFlyToSuitEnabled;
                 playerData.avatarURL = data.avatarURL;
-                playerData.facebookID = data.avatarURL;
+                playerData.facebookID = data.facebookID;
                 playerData.freeTournamentUnlocks = data.freeTournamentUnlocks;
                 playerData.gamesCount = data.gamesCount;
                 playerData.gamesWonCount = data.gamesWonCount;

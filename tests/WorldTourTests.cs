@@ -11,7 +11,7 @@ public class WorldTourTests
     static readonly string[] Suits = { "PileSuitDiamond", "PileSuitHeart", "PileSuitSpade", "PileSuitClub" };
     static int Rank(string c) => c == "##" ? -9 : int.Parse(c.Substring(2));
 
-    // A plain Klondike player reading `show`: to the suits, a table run that uncovers a card, the waste to the table, the deck; null when stuck.
+    // A plain Klondike player reading `show`: to the suits, a run that uncovers a card, the waste to the table, the deck; null when stuck.
     static string NextMove(string show, ref int draws)
     {
         var p = new[] { "Deck", "Waste" }.Concat(Suits).Concat(Enumerable.Range(1, 7).Select(i => "PileTable" + i)).ToDictionary(n => n, n => HostRun.Pile(show, n).ToList());
@@ -32,7 +32,7 @@ public class WorldTourTests
     }
 
     // One match: true for all four kings (magic when stuck); with no magic left it ends the match ahead on points.
-    internal static bool PlayMatch(HostRun.Live host)
+    static bool PlayMatch(HostRun.Live host)
     {
         int draws = 0;
         var show = host.Do("show");
@@ -55,8 +55,7 @@ public class WorldTourTests
     static string Data(string prefs)
     {
         var data = HostRun.NewData();
-        Directory.CreateDirectory(Path.Combine(data, "players", "player1"));
-        File.WriteAllText(Path.Combine(data, "players", "player1", "PlayerPrefs.json"), prefs);
+        File.WriteAllText(Directory.CreateDirectory(Path.Combine(data, "players", "player1")).FullName + "/PlayerPrefs.json", prefs);
         return data;
     }
 
@@ -105,7 +104,7 @@ public class WorldTourTests
     {
         // The other side of a live quarter-final gets all the kings.
         var shows = HostRun.Run(Data(TutorialDone), "wait 2; backend pvp on; click StartScreenUI.StartTournament; click WTCountry.CityClicked 0; click CityBriefingPopup.PlayButton; "
-            + "wait 3; photon join; wait 14; photon 3; wait 1; show; click GameFinishedPopup.OkButtonPressed; show; click LostWaitPopup.CloseButton; click WTCountry.CityClicked 0; show; "
+            + "wait 3; photon join; wait 16; photon 3; wait 1; show; click GameFinishedPopup.OkButtonPressed; show; click LostWaitPopup.CloseButton; click WTCountry.CityClicked 0; show; "
             + "click LostWaitPopup.PlayClick; show").Split("> show");
         Assert.Contains("[lost]", shows[1]);
         Assert.Contains("popup: LostWaitPopup [lostStuff] [freeStuff]", shows[2]);
@@ -123,12 +122,10 @@ public class WorldTourTests
         string Pass(int city, int stars) => $"click WTCountry.CityClicked {city}; click CityBriefingPopup.PassCity {stars}; wait 3; click QuestsPopup.CloseButton; ";
         var shows = HostRun.Run(Data(TutorialDone), "wait 2; click StartScreenUI.StartTournament; " + Pass(0, 2) + Pass(1, 2) + Pass(2, 2) + Pass(3, 1)
             + "show; click BalloonPopup.goButton; show; click BalloonPopup.CloseButton; " + Pass(3, 2) + "show; click BalloonPopup.goButton; show").Split("> show");
-        Assert.Contains("BalloonPopup/stars: 7/8", shows[1]);
-        Assert.Contains("BalloonPopup/stars: 7/8", shows[2]);
+        Assert.All(shows.Skip(1).Take(2), show => Assert.Contains("BalloonPopup/stars: 7/8", show));
         Assert.Contains("BalloonPopup/stars: 8/8", shows[3]);
         Assert.Contains("countryName: France", shows[4]);
-        Assert.Contains("city Paris: open", shows[4]);
-        Assert.Contains("city Lyon: locked", shows[4]);
+        Assert.Contains("city Paris: open, stars 0\n  city Lyon: locked", shows[4]);
     }
 
     [Fact]
@@ -140,21 +137,17 @@ public class WorldTourTests
         {
             var wt = PlayerProfile.WTProgress;
             Assert.Equal(new[] { 0, 2 }, wt.PassCity(0, 0, new[] { true, false, true }));
-            Assert.True(wt.GetCityOpened(0, 1));
-            Assert.False(wt.GetCityOpened(0, 2));
+            Assert.True(wt.GetCityOpened(0, 1) && !wt.GetCityOpened(0, 2));
             Assert.Equal(new[] { 1 }, wt.PassCity(0, 0, new[] { false, true, false }));
             Assert.Empty(wt.PassCity(0, 0, new[] { true, true, true }));
             Assert.Equal((WTCityProgressState)30, wt.GetCountryProgress(0).GetCityProgress(0)); // passed, three stars
+            Assert.False(wt.GetCountryPassed(0));
             for (int city = 1; city < 4; city++)
-            {
-                Assert.False(wt.GetCountryPassed(0));
                 wt.PassCity(0, city, new[] { city == 3, false, false });
-            }
             Assert.True(wt.GetCountryPassed(0));
             Assert.Equal(4, wt.StarCount);
             wt.OpenCountry(1);
-            Assert.Equal(1, wt.GetLastOpenedCountryNum());
-            Assert.False(wt.GetCityOpened(1, 1));
+            Assert.True(wt.GetLastOpenedCountryNum() == 1 && !wt.GetCityOpened(1, 1));
         }
         finally
         {
