@@ -13,25 +13,6 @@ using Xunit;
 // The practice match through the host (moves picked from `show`), then its rules.
 public class PracticeMatchTests
 {
-    sealed class Host : IDisposable
-    {
-        readonly Process p = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Host.dll")}\" --data \"{HostRun.NewData()}\"")
-        { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false });
-        int marks;
-
-        public string Do(string lines)
-        {
-            var mark = "mark" + ++marks;
-            p.StandardInput.Write(lines.Replace("; ", "\n") + "\n" + mark + "\n");
-            var output = new StringBuilder();
-            for (string line; (line = p.StandardOutput.ReadLine()) != null && line != "unknown command: " + mark;)
-                output.AppendLine(line);
-            return output.ToString();
-        }
-
-        public void Dispose() { p.StandardInput.Close(); p.WaitForExit(60000); }
-    }
-
     static readonly string[] Tables = Enumerable.Range(1, 7).Select(i => "PileTable" + i).ToArray();
     static readonly string[] Suits = { "PileSuitDiamond", "PileSuitHeart", "PileSuitSpade", "PileSuitClub" };
     static int Suit(string c) => c[0] - '0';
@@ -60,7 +41,7 @@ public class PracticeMatchTests
     }
 
     // A new player: the name, the base rules, the countdown, the aces (the magnet sends them up), the hint step.
-    static string FirstMatch(Host host)
+    static string FirstMatch(HostRun.Live host)
     {
         host.Do("wait 2; click StartScreenUI.StartTraining; type UserInvitationPopup.input ALICE; click UserInvitationPopup.OkButton");
         Assert.Contains("[acesView]", host.Do(string.Concat(Enumerable.Repeat("click TutorialPopup.ContinueButton; ", 4)) + "wait 9; show"));
@@ -70,7 +51,7 @@ public class PracticeMatchTests
     [Fact]
     public void PracticeMatchIsPlayedWithTapAndDragToTheFinishedPopup()
     {
-        using var host = new Host();
+        using var host = new HostRun.Live(HostRun.NewData());
         var show = FirstMatch(host);
         Assert.Contains("points: 4  opponent: ", show);   // two aces, 2 points each: the opponent had neither
         for (int taps = 0; show.Contains("state: Play"); show = host.Do("wait 0.3; show"))
@@ -91,7 +72,7 @@ public class PracticeMatchTests
     [Fact]
     public void HintUndoDeckMagicAndShopWorkInTheMatch()
     {
-        using var host = new Host();
+        using var host = new HostRun.Live(HostRun.NewData());
         var before = FirstMatch(host);
         var hint = Line(host.Do("click GameScreenUI.ShowHint; show"), "hint:").Split(' ');
         var from = Tables.First(t => HostRun.Pile(before, t).Contains(hint[1]));
