@@ -84,7 +84,7 @@ public class DragCard : MonoBehaviour, IDragHandler, IPointerDownHandler, IPoint
             {
                 dragPile.GetCardList().ForEach(c => c.IsDragging = false);
                 targetPile.AddCards(dragPile.GetCardList());
-                var card = dragPile.GetCardList().Last();
+                var card = dragPile.GetCardList().First();
                 ResetDrag();
                 targetPile.CardVisualAdded(card, true);
                 SingleScript<GameScript>.I.pilesToRedraw.Add(targetPile);

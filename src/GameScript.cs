@@ -454,7 +454,7 @@ public class GameScript : SingleScript<GameScript>
                 if(suitPiles.Contains(card.CardPile))
                     soloCalculator.ChangeScore(SoloScoringType.WasteToFoundation);
             }
-            else if(suitPiles.Contains(card.CardPile))
+            else if(tablePiles.Contains(card.PrevPile) && suitPiles.Contains(card.CardPile))
             {
                 soloCalculator.ChangeScore(SoloScoringType.TableToFoundation);
             }

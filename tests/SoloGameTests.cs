@@ -46,6 +46,8 @@ public class SoloGameTests
 
     static bool Red(string card) => card[0] < '2';
 
+    static bool Fits(string card, string onto) => onto != "##" && Red(card) != Red(onto) && Rank(onto) == Rank(card) + 1;
+
     static readonly string[] Suits = { "PileSuitDiamond", "PileSuitHeart", "PileSuitSpade", "PileSuitClub" };
 
     // The waste's card when it goes onto a suit pile (toSuit) or a table pile, else null.
@@ -58,7 +60,7 @@ public class SoloGameTests
         for (int i = 1; i <= 7; i++)
         {
             var top = HostRun.Pile(show, "PileTable" + i).LastOrDefault();
-            if (top == null ? Rank(card) == 13 : top != "##" && Red(top) != Red(card) && Rank(top) == Rank(card) + 1)
+            if (top == null ? Rank(card) == 13 : Fits(card, top))
                 return card;
         }
         return null;
@@ -98,6 +100,56 @@ public class SoloGameTests
         Assert.Matches(@"Time: 0:[3-5]\d", show);
         Assert.Equal(score - 5, Label(show, "Score"));
         Assert.Equal(draws + 3, Label(show, "Moves"));
+    }
+
+    // New deals until one whose table tops hold what `wanted` finds in them (the top cards, PileTable1 first).
+    static void DealWith(SoloHost host, Func<string[], bool> wanted)
+    {
+        var show = host.Play("wait 0");
+        for (int deal = 0; !wanted(Enumerable.Range(1, 7).Select(i => HostRun.Pile(show, "PileTable" + i).Last()).ToArray()); deal++)
+        {
+            Assert.True(deal < 50);
+            show = host.Play("click SoloGameScreenUI.NewGame");
+        }
+    }
+
+    [Fact]
+    public void ASuitCardTappedBackOntoItsPileScoresNothing()
+    {
+        using var host = new SoloHost(HostRun.NewData());
+        string ace = null;
+        DealWith(host, tops => (ace = tops.FirstOrDefault(c => Rank(c) == 1)) != null);
+        var show = host.Play("tap " + ace);
+        Assert.Contains(ace, HostRun.Pile(show, Suits[ace[0] - '0']));
+        int score = Label(show, "Score"), moves = Label(show, "Moves");
+        show = host.Play("tap " + ace + "; tap " + ace);
+        Assert.Equal(score, Label(show, "Score"));
+        Assert.Equal(moves, Label(show, "Moves"));
+    }
+
+    // A run of two dragged onto another table pile and undone stands again on its pile, the card it uncovered face down.
+    [Fact]
+    public void UndoAfterDraggingARunBringsBackTheWholeRun()
+    {
+        using var host = new SoloHost(HostRun.NewData());
+        int runPile = 0, movedPile = 0, targetPile = 0;
+        string[] top = null;
+        DealWith(host, tops =>
+        {
+            top = tops;
+            for (runPile = 0; runPile < 7; runPile++)
+                for (movedPile = 0; movedPile < 7; movedPile++)
+                    for (targetPile = 0; targetPile < 7; targetPile++)
+                        if (Fits(tops[movedPile], tops[runPile]) && Fits(tops[runPile], tops[targetPile]))
+                            return true;
+            return false;
+        });
+        var before = HostRun.Pile(host.Play($"drag {top[movedPile]} PileTable{runPile + 1}"), "PileTable" + (runPile + 1));
+        Assert.Equal(new[] { top[runPile], top[movedPile] }, before.TakeLast(2));
+        host.Play($"drag {top[runPile]} PileTable{targetPile + 1}");
+        var show = host.Play("click SoloGameScreenUI.Undo");
+        Assert.Equal(before, HostRun.Pile(show, "PileTable" + (runPile + 1)));
+        Assert.Equal(top[targetPile], HostRun.Pile(show, "PileTable" + (targetPile + 1)).Last());
     }
 
     [Fact]
