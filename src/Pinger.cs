@@ -13,6 +13,7 @@ public class Pinger : SingleScript<Pinger>
 
     void Start()
     {
+        PlayerProfile.playerProfileGot += () => Connected = true; // a login that loads the profile has reached the back end
         StartCoroutine(PingCoroutine());
     }
 

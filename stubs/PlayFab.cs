@@ -112,7 +112,7 @@ namespace PlayFab
         {
             Send("/Client/UpdateUserTitleDisplayName", true, p =>
             {
-                if (PlayFabServer.Players.Any(a => a != p && string.Equals(a.DisplayName, request.DisplayName, StringComparison.OrdinalIgnoreCase)))
+                if (PlayFabServer.Players.Any(a => a != p && a.DisplayName == request.DisplayName))
                     throw new PlayFabServer.Refusal(PlayFabErrorCode.NameNotAvailable, "Name not available");
                 p.DisplayName = request.DisplayName;
                 return new UpdateUserTitleDisplayNameResult { DisplayName = p.DisplayName };

@@ -21,6 +21,18 @@ public class ShopTests
         Assert.Contains("StartScreenUI/magicCount: 10", parts[3]);
     }
 
+    // The sale as the title data ships it: a player past the tutorial is offered it at the start, and an unpaid buy is declined.
+    [Fact]
+    public void TheSaleInDateOpensAtTheStartAndAnUnpaidBuyIsDeclined()
+    {
+        var shows = HostRun.Run(WorldTourTests.Data(WorldTourTests.TutorialDone), "wait 2; show; click StarterPackPopup.BuyBtn; wait 1; show").Split("> show");
+        Assert.Contains("popup: StarterPackPopup", shows[1]);
+        Assert.Contains("lbl_header: Spring sale", shows[1]);
+        Assert.Contains("lbl_newPrice: Now 5.99 USD", shows[1]);
+        Assert.Contains("popup: PurchaseWaitingPopup [state_Fail]", shows[2]);
+        Assert.Contains("StartScreenUI/magicCount: 10", shows[2]);
+    }
+
     // The store pays only on the test's own call: the pack's magic is added and saved, the buy logged, the subscription turned on.
     [Fact]
     public void APaidBuyAddsThePackAndTurnsTheSubscriptionOn()
@@ -53,9 +65,6 @@ public class ShopTests
             session.Run("click ShopItem.Btn_Buy");
             Assert.True(PlayerProfile.SubscriptionMagicOn);
 
-            var sale = PlayfabTitleDataSalesContainer.sales.Single();
-            sale.startDate = DateTime.UtcNow.AddDays(-1);
-            sale.endDate = DateTime.UtcNow.AddDays(1);
             Popup.ShowPopup(PopupType.StarterPack);
             session.Run("wait 1");
             var show = Session.Show();

@@ -35,6 +35,10 @@ public class StartTests
 
         var taken = HostRun.Run(data, "wait 2; click StartScreenUI.StartTraining; type UserInvitationPopup.input Bob; click UserInvitationPopup.OkButton; show", "player2");
         Assert.Contains("[existingName]", HostRun.LastShow(taken));
+
+        // A name the check accepts is the player's display name too, as its case is.
+        HostRun.Run(data, "wait 2; click StartScreenUI.StartTraining; type UserInvitationPopup.input bob; click UserInvitationPopup.OkButton", "player3");
+        Assert.Contains("\"DisplayName\": \"bob\"", File.ReadAllText(Path.Combine(data, "playfab.json")));
     }
 
     [Fact]
@@ -46,6 +50,14 @@ public class StartTests
         Assert.Contains("popup: ConnectionFailedPopup", shows[2]);
         Assert.Contains("screen: StartScreenUI", shows[3]);
         Assert.Contains("names0: Guest_1", shows[3]);
+    }
+
+    [Fact]
+    public void AnOutageAfterARecoveryIsReportedAsTheFirstWas()
+    {
+        var shows = HostRun.Run(HostRun.NewData(), "backend off; wait 6; backend on; click ConnectionFailedPopup.OkButton; wait 2; show; backend off; wait 30; show").Split("> show");
+        Assert.Contains("popup: none", shows[1]);
+        Assert.Contains("popup: ConnectionFailedPopup", shows[2]);
     }
 
     [Fact]

@@ -52,14 +52,14 @@ public class WorldTourTests
         return show.Contains("state: Won");
     }
 
-    static string Data(string prefs)
+    internal static string Data(string prefs)
     {
         var data = HostRun.NewData();
         File.WriteAllText(Directory.CreateDirectory(Path.Combine(data, "players", "player1")).FullName + "/PlayerPrefs.json", prefs);
         return data;
     }
 
-    const string TutorialDone = "{\"TutorialState\": 100, \"TutorialSeen\": 1, \"InvitationShown\": 1}";
+    internal const string TutorialDone = "{\"TutorialState\": 100, \"TutorialSeen\": 1, \"InvitationShown\": 1}";
 
     [Fact]
     public void TournamentWonStarsTheCityForEachAllKingsMatchAndOpensTheNext()
