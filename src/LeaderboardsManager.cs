@@ -182,7 +182,7 @@ public static class LeaderboardsManager
                     TryGetLeaderboards();
                 });
             },
-            false);
+            true);
     }
 
     #endregion Public Methods

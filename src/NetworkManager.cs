@@ -31,6 +31,7 @@ public class NetworkManager : SingleScript<NetworkManager>, IPunCallbacks
             {
                 PlayfabTitleData.Init(titleData.Data);
                 MessagesManager.TryGetMessages();
+                LeaderboardsManager.TryGetLeaderboards();
                 PlayerProfile.InitPlayerProfile();
             }, LoginFailed);
         }, LoginFailed);
