@@ -17,6 +17,12 @@ public class NetworkManager : SingleScript<NetworkManager>, IPunCallbacks
         PhotonNetwork.OnEventCall = PhotonEventsReceiver.OnEvent;
         PlayerProfile.playerProfileLoadErrorAction -= ConnectionFailed;
         PlayerProfile.playerProfileLoadErrorAction += ConnectionFailed;
+        PlayerProfile.playerProfileLoadedAction -= PlayfabUserDataManager.CheckPlayerDisplayName;
+        PlayerProfile.playerProfileLoadedAction += PlayfabUserDataManager.CheckPlayerDisplayName;
+        PlayerProfile.playerNameChangedAction -= PlayfabUserDataManager.UpdateDisplayName;
+        PlayerProfile.playerNameChangedAction += PlayfabUserDataManager.UpdateDisplayName;
+        PlayerProfile.avatarUrlChangedAction -= PlayfabUserDataManager.UpdateAvatarUrl;
+        PlayerProfile.avatarUrlChangedAction += PlayfabUserDataManager.UpdateAvatarUrl;
         Login();
     }
 

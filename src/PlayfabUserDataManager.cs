@@ -7,6 +7,8 @@ public static class PlayfabUserDataManager
     {
         PlayFabClientAPI.GetAccountInfo(new GetAccountInfoRequest(), result =>
         {
+            if (result.AccountInfo.TitleInfo.AvatarUrl != PlayerProfile.AvatarUrl)
+                UpdateAvatarUrl(PlayerProfile.AvatarUrl);
             string name = PlayerProfile.PlayerName;
             if (result.AccountInfo.TitleInfo.DisplayName == name)
             {
@@ -14,5 +16,16 @@ public static class PlayfabUserDataManager
             }
             PlayFabClientAPI.UpdateUserTitleDisplayName(new UpdateUserTitleDisplayNameRequest { DisplayName = name }, null, null);
         }, null);
+    }
+
+    // The boards show PlayFab's display name and avatar: the profile's, as they change.
+    public static void UpdateDisplayName(string name)
+    {
+        PlayFabClientAPI.UpdateUserTitleDisplayName(new UpdateUserTitleDisplayNameRequest { DisplayName = name }, null, null);
+    }
+
+    public static void UpdateAvatarUrl(string url)
+    {
+        PlayFabClientAPI.UpdateAvatarUrl(new UpdateAvatarUrlRequest { ImageUrl = url }, null, null);
     }
 }

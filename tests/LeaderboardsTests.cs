@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -65,6 +66,25 @@ public class LeaderboardsTests
         Assert.Matches(@"timeText: \dd \d+h \d+m", shows[1]);
         Assert.Contains("popup: TutorialPopup", shows[2]);
         Assert.Contains("[levelsView]", shows[2]);
+    }
+
+    // Each player's name and avatar reach the board: a guest's, a named player's chosen ones, a Facebook player's.
+    [Fact]
+    public void BoardRowsShowEachPlayersNameAndAvatar()
+    {
+        var data = HostRun.NewData();
+        HostRun.Run(data, "wait 2", "guest");
+        HostRun.Run(data, "wait 2; click StartScreenUI.StartTraining; click SelectingAvatar#3.Select; type UserInvitationPopup.input Bob; click UserInvitationPopup.OkButton; wait 1", "bob");
+        HostRun.Run(data, "wait 2; click StartScreenUI.ConnectToFacebook; wait 2", "fb");
+        var file = Path.Combine(data, "playfab.json");
+        var state = JObject.Parse(File.ReadAllText(file));
+        int score = 300;
+        foreach (var player in state["Players"])
+            player["Statistics"]["Weekly Score"] = score += 100;
+        File.WriteAllText(file, state.ToString());
+        var show = HostRun.LastShow(HostRun.Run(data, "wait 2; click StartScreenUI.ShowRatingScreen; wait 1; show", "viewer"));
+        Assert.Equal(new[] { "Alex 600 1", "Bob 500 2", "Guest_1 400 3" }, Board(show));
+        Assert.Equal(new[] { "avatar_0", "avatar_3", "avatar_0" }, Regex.Matches(show, @"avaPrefab\(Clone\): avatar (\w+)").Select(m => m.Groups[1].Value));
     }
 
     [Fact]
