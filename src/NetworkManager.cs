@@ -23,6 +23,8 @@ public class NetworkManager : SingleScript<NetworkManager>, IPunCallbacks
         PlayerProfile.playerNameChangedAction += PlayfabUserDataManager.UpdateDisplayName;
         PlayerProfile.avatarUrlChangedAction -= PlayfabUserDataManager.UpdateAvatarUrl;
         PlayerProfile.avatarUrlChangedAction += PlayfabUserDataManager.UpdateAvatarUrl;
+        if (FBManager.HaveSavedFBId)
+            FBManager.I.Init(null, null);
         Login();
     }
 

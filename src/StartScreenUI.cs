@@ -27,6 +27,7 @@ public class StartScreenUI : ScreenUI
         player.transform.localScale = new Vector3(0.75f, 0.75f, 1);
         PlayerProfile.magicCountChangedAction += magicAmount => magicCount.text = magicAmount.ToString();
         MessagesManager.event_MessagesUpdated += UpdateMessages;
+        FBManager.I.OnInitCompleteAction += CheckFacebookConnected;
     }
 
     override protected void SetIPhoneXLayout()

@@ -129,6 +129,12 @@ namespace Facebook.Unity
         public static bool IsInitialized { get; private set; }
         public static string AppId { get { return FBStandIn.AppId; } }
 
+        // The SDK keeps its login on the device: the signed-in account, in the device's folder, back at init.
+        static string SavedLogin
+        {
+            get { return System.IO.Path.Combine(Application.persistentDataPath, "facebook.json"); }
+        }
+
         public static bool IsLoggedIn
         {
             get { return AccessToken.CurrentAccessToken != null; }
@@ -138,6 +144,11 @@ namespace Facebook.Unity
         {
             EngineLoop.Post(() =>
             {
+                if (System.IO.File.Exists(SavedLogin))
+                {
+                    FBStandIn.Account = JsonConvert.DeserializeObject<FBStandIn.Person>(System.IO.File.ReadAllText(SavedLogin));
+                    AccessToken.CurrentAccessToken = new AccessToken(FBStandIn.TokenPrefix + FBStandIn.Account.Id, FBStandIn.Account.Id);
+                }
                 IsInitialized = true;
                 if (onInitComplete != null) onInitComplete();
             });
@@ -156,6 +167,7 @@ namespace Facebook.Unity
                 if (!result.Cancelled)
                 {
                     AccessToken.CurrentAccessToken = new AccessToken(FBStandIn.TokenPrefix + FBStandIn.Account.Id, FBStandIn.Account.Id);
+                    System.IO.File.WriteAllText(SavedLogin, JsonConvert.SerializeObject(FBStandIn.Account));
                     result.AccessToken = AccessToken.CurrentAccessToken;
                     result.ResultDictionary = new Dictionary<string, object> { { "user_id", result.AccessToken.UserId }, { "access_token", result.AccessToken.TokenString } };
                 }
@@ -166,6 +178,7 @@ namespace Facebook.Unity
         public static void LogOut()
         {
             AccessToken.CurrentAccessToken = null;
+            System.IO.File.Delete(SavedLogin);
         }
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)

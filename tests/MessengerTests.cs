@@ -86,6 +86,18 @@ public class MessengerTests
         Assert.Equal("https://graph.facebook.com/100000000000001/picture?type=square&height=200&width=200", (string)user["avatarURL"]);
     }
 
+    // The device keeps the Facebook login: a restart is still connected (Settings' logout, the player on the Friends tab).
+    [Fact]
+    public void FacebookPlayerIsStillConnectedAfterARestart()
+    {
+        var data = HostRun.NewData();
+        HostRun.Run(data, "wait 2; click StartScreenUI.ConnectToFacebook; wait 2");
+        var shows = HostRun.Run(data, "wait 2; click StartScreenUI.OpenSettings; show; click SettingsPopup.ClosePopup; click StartScreenUI.ShowRatingScreen; wait 1; "
+            + "click LeaderboardsScreenUI.Btn_Friends; show").Split("> show");
+        Assert.Contains("[btn_fbLogout]", shows[1]);
+        Assert.Contains("names0: Alex", shows[2]);
+    }
+
     [Fact]
     public void FilterIdsForgetsEarlierDaysAndSkipsWhoWasSentTheSameKindToday()
     {
