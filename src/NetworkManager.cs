@@ -17,6 +17,14 @@ public class NetworkManager : SingleScript<NetworkManager>, IPunCallbacks
         PhotonNetwork.OnEventCall = PhotonEventsReceiver.OnEvent;
         PlayerProfile.playerProfileLoadErrorAction -= ConnectionFailed;
         PlayerProfile.playerProfileLoadErrorAction += ConnectionFailed;
+        PlayerProfile.playerProfileLoadedAction -= PlayfabUserDataManager.CheckPlayerDisplayName;
+        PlayerProfile.playerProfileLoadedAction += PlayfabUserDataManager.CheckPlayerDisplayName;
+        PlayerProfile.playerNameChangedAction -= PlayfabUserDataManager.UpdateDisplayName;
+        PlayerProfile.playerNameChangedAction += PlayfabUserDataManager.UpdateDisplayName;
+        PlayerProfile.avatarUrlChangedAction -= PlayfabUserDataManager.UpdateAvatarUrl;
+        PlayerProfile.avatarUrlChangedAction += PlayfabUserDataManager.UpdateAvatarUrl;
+        if (FBManager.HaveSavedFBId)
+            FBManager.I.Init(null, null);
         Login();
     }
 
@@ -31,6 +39,7 @@ public class NetworkManager : SingleScript<NetworkManager>, IPunCallbacks
             {
                 PlayfabTitleData.Init(titleData.Data);
                 MessagesManager.TryGetMessages();
+                LeaderboardsManager.TryGetLeaderboards();
                 PlayerProfile.InitPlayerProfile();
             }, LoginFailed);
         }, LoginFailed);
