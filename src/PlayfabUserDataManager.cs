@@ -14,7 +14,7 @@ public static class PlayfabUserDataManager
             {
                 return;
             }
-            PlayFabClientAPI.UpdateUserTitleDisplayName(new UpdateUserTitleDisplayNameRequest { DisplayName = name }, null, null);
+            UpdateDisplayName(name);
         }, null);
     }
 
