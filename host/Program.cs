@@ -51,6 +51,9 @@ public class Session
             case "drag":
                 Drag(words[1], words[2]);
                 break;
+            case "key": // a key pressed for one frame: `key escape` (the back key)
+                Input.PressKey(Enum.Parse<KeyCode>(words[1], true));
+                break;
             case "type":
                 var target = Target(words[1].Split('.')[0]);
                 Scene.Field<TMP_InputField>(target, words[1].Split('.')[1]).text = words.Length > 2 ? words[2] : "";

@@ -52,7 +52,7 @@ public class SettingsTests
     [Fact]
     public void ExitFromTheStartScreenQuitsTheApplication()
     {
-        var output = HostRun.Run(HostRun.NewData(), "wait 2; click StartScreenUI.EscapeButtonPressed; show; click ExitConfirmationPopup.Exit; show");
+        var output = HostRun.Run(HostRun.NewData(), "wait 2; key escape; show; click ExitConfirmationPopup.Exit; show");
         Assert.Contains("popup: ExitConfirmationPopup [exitAppStuff]", output);
         Assert.EndsWith("> click ExitConfirmationPopup.Exit", output.TrimEnd());
     }
