@@ -112,9 +112,10 @@ public class Session
         int dot = what.LastIndexOf('.');
         string typeName = what.Substring(0, dot), methodName = what.Substring(dot + 1);
         var type = typeof(GameScript).Assembly.GetType(typeName.Split('#')[0]) ?? throw new ArgumentException("no type " + typeName);
-        if (type.GetField(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null && Scene.Field<object>(Target(typeName), methodName) is UnityEngine.UI.Button button)
+        var field = type.GetField(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) == null ? null : Scene.Field<object>(Target(typeName), methodName);
+        if ((field as UnityEngine.UI.Button ?? (field as GameObject)?.GetComponent<UnityEngine.UI.Button>()) is UnityEngine.UI.Button button)
         {
-            button.OnPointerClick(null); // a button whose listeners the code adds itself
+            button.OnPointerClick(null); // a button (or the button of an object) whose listeners the code or the scene adds
             return;
         }
         var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)

@@ -40,12 +40,12 @@ public class PracticeMatchTests
         return onTable != null ? $"drag {waste} {onTable}" : "tap deck";
     }
 
-    // A new player: the name, the base rules, the countdown, the aces (the magnet sends them up), the hint step.
+    // A new player: the name, the base rules, the countdown, the aces (the magnet sends them up), the hint step closed by the hint button, which shows a hint.
     static string FirstMatch(HostRun.Live host)
     {
         host.Do("wait 2; click StartScreenUI.StartTraining; type UserInvitationPopup.input ALICE; click UserInvitationPopup.OkButton");
         Assert.Contains("[acesView]", host.Do(string.Concat(Enumerable.Repeat("click TutorialPopup.ContinueButton; ", 4)) + "wait 9; show"));
-        return host.Do("click TutorialPopup.CloseButton; wait 2; click TutorialPopup.CloseButton; show");
+        return host.Do("click TutorialPopup.CloseButton; wait 2; click GameScreenUI.hintButton; show");
     }
 
     [Fact]
@@ -74,7 +74,8 @@ public class PracticeMatchTests
     {
         using var host = new HostRun.Live(HostRun.NewData());
         var before = FirstMatch(host);
-        var hint = Line(host.Do("click GameScreenUI.ShowHint; show"), "hint:").Split(' ');
+        Assert.Contains("popup: none", before);
+        var hint = Line(before, "hint:").Split(' ');
         var from = Tables.First(t => HostRun.Pile(before, t).Contains(hint[1]));
         Assert.Equal(hint[1], HostRun.Pile(host.Do($"drag {hint[1]} {hint[^1]}; show"), hint[^1]).Last());
         Assert.Equal(HostRun.Pile(before, from), HostRun.Pile(host.Do("click GameScreenUI.Undo; wait 1; show"), from));   // the uncovered card face down again

@@ -71,7 +71,7 @@ public class WorldTourTests
         using (var host = new HostRun.Live(data))
         {
             host.Do("wait 2; click StartScreenUI.StartTournament; type UserInvitationPopup.input Ann; click UserInvitationPopup.OkButton; click TutorialPopup.CloseButton; wait 8; "
-                + "click TutorialPopup.CloseButton; wait 2; click TutorialPopup.CloseButton; click GameScreenUI.EndGame; click EndGamePopup.FinishGame; wait 31; click GameFinishedPopup.PlayAnotherTraining");
+                + "click TutorialPopup.CloseButton; wait 2; click GameScreenUI.hintButton; click GameScreenUI.EndGame; click EndGamePopup.FinishGame; wait 31; click GameFinishedPopup.PlayAnotherTraining");
             var briefing = host.Do("click WTCountry.CityClicked 0; show");
             Assert.Contains("cityDesc: The city that never sleeps", briefing);
             Assert.Contains("TournamentScreenUI/cityName: New York", host.Do("click CityBriefingPopup.PlayButton; click TutorialPopup.ContinueButton; click TutorialPopup.ContinueButton; show"));
