@@ -112,18 +112,21 @@ public class Session
         int dot = what.LastIndexOf('.');
         string typeName = what.Substring(0, dot), methodName = what.Substring(dot + 1);
         var type = typeof(GameScript).Assembly.GetType(typeName.Split('#')[0]) ?? throw new ArgumentException("no type " + typeName);
-        var field = type.GetField(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) == null ? null : Scene.Field<object>(Target(typeName), methodName);
+        if (!type.IsSubclassOf(typeof(Component)))
+            throw new ArgumentException("no button presses " + what);
+        var field = Scene.Field<object>(Target(typeName), methodName);
         if ((field as UnityEngine.UI.Button ?? (field as GameObject)?.GetComponent<UnityEngine.UI.Button>()) is UnityEngine.UI.Button button)
         {
             button.OnPointerClick(null); // a button (or the button of an object) whose listeners the code or the scene adds
             return;
         }
-        var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
-            .Where(m => m.Name == methodName).OrderBy(m => m.GetParameters().Length == (arg == null ? 0 : 1) ? 0 : 1).First();
+        // A button calls a public instance method of a component in the scene, nothing else.
+        var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == methodName && !m.IsSpecialName)
+            .OrderBy(m => m.GetParameters().Length == (arg == null ? 0 : 1) ? 0 : 1).FirstOrDefault() ?? throw new ArgumentException("no button presses " + what);
         var parameters = method.GetParameters();
         var args = parameters.Select((p, i) => i == 0 && arg != null ? Convert(arg, p.ParameterType)
             : p.HasDefaultValue ? p.DefaultValue : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray();
-        method.Invoke(method.IsStatic ? null : Target(typeName), args);
+        method.Invoke(Target(typeName), args);
     }
 
     static object Convert(string text, Type type)

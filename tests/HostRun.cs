@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -33,6 +34,40 @@ public static class HostRun
             Assert.True(process.WaitForExit(120000));
             return output;
         }
+    }
+
+    // The start run in this process as Run types it (errors printed as the host does); a line that `own` takes is the test's own call instead, for what no button does.
+    public static string InProcess(string data, string input, Func<string, bool> own, string player = "player1")
+    {
+        UnityEngine.EngineLoop.Reset();
+        // What an earlier start in this process can leave behind, unlike a new process: a save in flight, another player's board, the country shown.
+        typeof(PlayerProfile).GetField("isSaving", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        LeaderboardsManager.CachedLeaderboards = null;
+        WorldTourScreen.curCountryNum = -1;
+        var session = new Session();
+        session.StartBackend(data, player);
+        var output = "";
+        try
+        {
+            session.StartScene(false);
+            foreach (var line in input.Split("; ", StringSplitOptions.RemoveEmptyEntries))
+            {
+                output += "> " + line + "\n";
+                try
+                {
+                    output += own(line) ? "" : session.Run(line);
+                }
+                catch (Exception e)
+                {
+                    output += "error: " + (e.InnerException ?? e).Message + "\n";
+                }
+            }
+        }
+        finally
+        {
+            session.MLab.Stop();
+        }
+        return output;
     }
 
     // The printout of the last `show`.

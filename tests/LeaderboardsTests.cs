@@ -12,6 +12,17 @@ public class LeaderboardsTests
         return "wait 2; click StartScreenUI.StartTraining; type UserInvitationPopup.input " + name + "; click UserInvitationPopup.OkButton; wait 1; ";
     }
 
+    // A device's start in this process; at `score N` the test's own call adds to the weekly score, as only a won city does.
+    static string Run(string data, string input, string player = "player1")
+    {
+        return HostRun.InProcess(data, input, line =>
+        {
+            if (line.StartsWith("score "))
+                PlayerProfile.AddScore(int.Parse(line.Substring(6)));
+            return line.StartsWith("score ");
+        }, player);
+    }
+
     // (name, score, rank) of each entry on the shown board, top first.
     static string[] Board(string show)
     {
@@ -22,9 +33,9 @@ public class LeaderboardsTests
     public void BoardListsPlayersByWeeklyScoreAndCachedBoardMovesOnlyThePlayer()
     {
         var data = HostRun.NewData();
-        HostRun.Run(data, Named("Alice") + "click PlayerProfile.AddScore 700; wait 1", "alice");
-        var output = HostRun.Run(data, Named("Bob") + "click PlayerProfile.AddScore 900; wait 1; click StartScreenUI.ShowRatingScreen; wait 1; show; "
-            + "click LeaderboardsScreenUI.Btn_Back; click PlayerProfile.AddScore 100; wait 1; click StartScreenUI.ShowRatingScreen; wait 1; show", "bob");
+        Run(data, Named("Alice") + "score 700; wait 1", "alice");
+        var output = Run(data, Named("Bob") + "score 900; wait 1; click StartScreenUI.ShowRatingScreen; wait 1; show; "
+            + "click LeaderboardsScreenUI.Btn_Back; score 100; wait 1; click StartScreenUI.ShowRatingScreen; wait 1; show", "bob");
         var shows = output.Split("> show");
         Assert.Contains("screen: LeaderboardsScreenUI", shows[1]);
         Assert.Matches(@"lbl_timeLeft: \d d \d+ h \d+ m", shows[1]);
@@ -39,7 +50,7 @@ public class LeaderboardsTests
     public void ContestPopupShowsNextMilestoneAndOpensOnStartAfterAWeeklyReset()
     {
         var data = HostRun.NewData();
-        var output = HostRun.Run(data, "wait 2; click PlayerProfile.AddScore 900; wait 1; click StartScreenUI.ShowRatingScreen; wait 1; "
+        var output = Run(data, "wait 2; score 900; wait 1; click StartScreenUI.ShowRatingScreen; wait 1; "
             + "click LeaderboardsScreenUI.Btn_ContestRules; show; click MagicContestPopup.CloseButton; click LeaderboardsScreenUI.Btn_Back; show");
         var shows = output.Split("> show");
         Assert.Contains("popup: MagicContestPopup", shows[1]);

@@ -26,11 +26,11 @@ public class QuestsTests : IDisposable
     public void QuestAdvancedByAPlayedTournamentIsClaimedForMagicAndKept()
     {
         // Three cities passed with the briefing's test helper; the fourth won in a tournament passes the country.
-        string Pass(int city) => $"click WTCountry.CityClicked {city}; click CityBriefingPopup.PassCity 3; wait 3; ";
+        string Pass(int city) => $"click WTCountry.CityClicked {city}; pass 3; wait 3; ";
         var data = Data();
-        var shows = HostRun.Run(data, "wait 2; click StartScreenUI.StartTournament; " + Pass(0) + Pass(1) + "show; click QuestsPopup.CloseButton; " + Pass(2)
+        var shows = HostRun.InProcess(data, "wait 2; click StartScreenUI.StartTournament; " + Pass(0) + Pass(1) + "show; click QuestsPopup.CloseButton; " + Pass(2)
             + "click WTCountry.CityClicked 3; click CityBriefingPopup.PlayButton; " + Match + Match + Match + "wait 4; click TournamentWonPopup.Close; wait 3; "
-            + "click BalloonPopup.goButton; click WorldTourScreen.OpenQuests; click QuestsPopup.Btn_Lifetime; show; click QuestsItem.Btn_Claim; wait 3; show").Split("> show");
+            + "click BalloonPopup.goButton; click WorldTourScreen.OpenQuests; click QuestsPopup.Btn_Lifetime; show; click QuestsItem.Btn_Claim; wait 3; show", WorldTourTests.PassCity).Split("> show");
         // The second city opens the quests: four daily ones and the time to their renewal.
         Assert.Equal(4, Regex.Matches(shows[1], "lbl_progress: 0/").Count);
         Assert.Matches("lbl_timer: .*Time left:.* \\d\\d:\\d\\d:\\d\\d", shows[1]);

@@ -52,6 +52,14 @@ public class WorldTourTests
         return show.Contains("state: Won");
     }
 
+    // `pass <stars>`: the test's own in-process call of the briefing's cheat (no button calls it), passing its city with that many stars.
+    internal static bool PassCity(string line)
+    {
+        if (line.StartsWith("pass "))
+            typeof(CityBriefingPopup).GetMethod("PassCity", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Popup.CurrentPopup, new object[] { int.Parse(line.Substring(5)) });
+        return line.StartsWith("pass ");
+    }
+
     static string Data(string prefs)
     {
         var data = HostRun.NewData();
@@ -119,9 +127,9 @@ public class WorldTourTests
     public void BalloonOpensTheNextCountryWhenItsStarsAreReachedAndTheCountryIsPassed()
     {
         // The briefing's test helper passes a city with some stars.
-        string Pass(int city, int stars) => $"click WTCountry.CityClicked {city}; click CityBriefingPopup.PassCity {stars}; wait 3; click QuestsPopup.CloseButton; ";
-        var shows = HostRun.Run(Data(TutorialDone), "wait 2; click StartScreenUI.StartTournament; " + Pass(0, 2) + Pass(1, 2) + Pass(2, 2) + Pass(3, 1)
-            + "show; click BalloonPopup.goButton; show; click BalloonPopup.CloseButton; " + Pass(3, 2) + "show; click BalloonPopup.goButton; show").Split("> show");
+        string Pass(int city, int stars) => $"click WTCountry.CityClicked {city}; pass {stars}; wait 3; click QuestsPopup.CloseButton; ";
+        var shows = HostRun.InProcess(Data(TutorialDone), "wait 2; click StartScreenUI.StartTournament; " + Pass(0, 2) + Pass(1, 2) + Pass(2, 2) + Pass(3, 1)
+            + "show; click BalloonPopup.goButton; show; click BalloonPopup.CloseButton; " + Pass(3, 2) + "show; click BalloonPopup.goButton; show", PassCity).Split("> show");
         Assert.All(shows.Skip(1).Take(2), show => Assert.Contains("BalloonPopup/stars: 7/8", show));
         Assert.Contains("BalloonPopup/stars: 8/8", shows[3]);
         Assert.Contains("countryName: France", shows[4]);
