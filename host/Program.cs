@@ -64,9 +64,11 @@ public class Session
                 else
                     PlayFabServer.Reachable = MLab.Reachable = words[1] == "on";
                 return "";
-            case "photon": // acts as the other client: `photon join`, `photon <event code> [json array]`
+            case "photon": // acts as the other client: `photon join`, `photon host`, `photon <event code> [json array]`
                 if (words[1] == "join")
                     Photon.Pun.UtilityScripts.PhotonStandIn.JoinOtherPlayer();
+                else if (words[1] == "host")
+                    Photon.Pun.UtilityScripts.PhotonStandIn.OpenRoomOfOther();
                 else
                     Photon.Pun.UtilityScripts.PhotonStandIn.RaiseFromOther(byte.Parse(words[1]), EventContent(words.Length > 2 ? words[2] : null));
                 break;

@@ -90,6 +90,12 @@ public class NetworkManager : SingleScript<NetworkManager>, IPunCallbacks
         PhotonEventsReceiver.roomCreatedAction(null);
     }
 
+    public void OnJoinedRoom()
+    {
+        if (!PhotonNetwork.player.IsMasterClient)
+            PhotonEventsReceiver.playersConnectedAction(null);
+    }
+
     public void OnPhotonPlayerConnected(PhotonPlayer newPlayer)
     {
         PhotonEventsReceiver.playersConnectedAction(newPlayer);

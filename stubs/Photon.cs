@@ -1,4 +1,4 @@
-// Stands in for Photon PUN (classic API) and its game server: no network, one local client; a second player joins only when a test acts as one (PhotonStandIn).
+// Stands in for Photon PUN (classic API) and its game server: no network, one local client; a second player joins or opens a room only when a test acts as one (PhotonStandIn).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +24,7 @@ namespace Photon.Pun
         void OnConnectedToMaster();
         void OnPhotonRandomJoinFailed(object[] codeAndMsg);
         void OnCreatedRoom();
+        void OnJoinedRoom();
         void OnPhotonPlayerConnected(PhotonPlayer newPlayer);
     }
 }
@@ -34,6 +35,13 @@ namespace Photon.Pun.UtilityScripts
     {
         public const int OtherPlayerId = 2;
         public static readonly List<KeyValuePair<byte, object>> Sent = new List<KeyValuePair<byte, object>>();
+        internal static Room OpenRoom;
+
+        // The other client opens a room, as its master, for the player's JoinRandomRoom to find.
+        public static void OpenRoomOfOther()
+        {
+            OpenRoom = new Room { Name = Guid.NewGuid().ToString(), PlayerCount = 1, MaxPlayers = 2, MasterClientId = OtherPlayerId };
+        }
 
         public static void JoinOtherPlayer()
         {
@@ -117,8 +125,18 @@ public static class PhotonNetwork
 
     public static bool JoinRandomRoom()
     {
-        // The only client on this server is the local one, so no room is ever open to join.
-        Callback(t => t.OnPhotonRandomJoinFailed(new object[] { (short)32760, "No match found" }));
+        // The only room open to join is one the other client opened.
+        room = PhotonStandIn.OpenRoom;
+        PhotonStandIn.OpenRoom = null;
+        if (room == null)
+        {
+            Callback(t => t.OnPhotonRandomJoinFailed(new object[] { (short)32760, "No match found" }));
+        }
+        else
+        {
+            room.PlayerCount++;
+            Callback(t => t.OnJoinedRoom());
+        }
         return connected;
     }
 

@@ -1,4 +1,5 @@
 using System.Linq;
+using Newtonsoft.Json;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -56,6 +57,21 @@ public class PhotonMatchTests
         // Leaving the finished game disconnects from Photon.
         Assert.Contains("screen: StartScreenUI", shows[4]);
         Assert.DoesNotContain("photon: connected", shows[4]);
+    }
+
+    // Issue 18: the other client opens the room first; the player joins it, sends no deck and deals the one the room's master sends.
+    [Fact]
+    public void APlayerJoiningTheOtherClientsRoomDealsTheDeckItSent()
+    {
+        var deck = Enumerable.Range(0, 52).Select(i => i % 4 + "_" + (i / 4 + 1)).ToArray();
+        var shows = Shows(HostRun.Run(QuestsTests.Data(), "wait 2; backend pvp on; photon host; click StartScreenUI.StartTraining; wait 4; show; photon 0 "
+            + JsonConvert.SerializeObject(deck) + "; wait 1; show; tap deck; show"));
+        Assert.Contains("photon: connected, room 2/2", shows[0]);
+        Assert.DoesNotContain("photon sent", shows[0]);
+        Assert.Empty(HostRun.Pile(shows[0], "Deck"));
+        // Dealt from the deck's end: each table pile's face-up card, then the first card turned from the deck.
+        Assert.Equal(Enumerable.Range(1, 7).Select(t => deck[52 - t * (t + 1) / 2]), Enumerable.Range(1, 7).Select(t => HostRun.Pile(shows[1], "PileTable" + t).Last()));
+        Assert.Equal(deck[23], HostRun.Pile(shows[2], "Waste").Single());
     }
 
     [Fact]
