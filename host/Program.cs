@@ -51,6 +51,9 @@ public class Session
             case "drag":
                 Drag(words[1], words[2]);
                 break;
+            case "key": // a key pressed for one frame: `key escape` (the back key)
+                Input.PressKey(Enum.Parse<KeyCode>(words[1], true));
+                break;
             case "type":
                 var target = Target(words[1].Split('.')[0]);
                 Scene.Field<TMP_InputField>(target, words[1].Split('.')[1]).text = words.Length > 2 ? words[2] : "";
@@ -61,9 +64,11 @@ public class Session
                 else
                     PlayFabServer.Reachable = MLab.Reachable = words[1] == "on";
                 return "";
-            case "photon": // acts as the other client: `photon join`, `photon <event code> [json array]`
+            case "photon": // acts as the other client: `photon join`, `photon host`, `photon <event code> [json array]`
                 if (words[1] == "join")
                     Photon.Pun.UtilityScripts.PhotonStandIn.JoinOtherPlayer();
+                else if (words[1] == "host")
+                    Photon.Pun.UtilityScripts.PhotonStandIn.OpenRoomOfOther();
                 else
                     Photon.Pun.UtilityScripts.PhotonStandIn.RaiseFromOther(byte.Parse(words[1]), EventContent(words.Length > 2 ? words[2] : null));
                 break;
@@ -109,17 +114,21 @@ public class Session
         int dot = what.LastIndexOf('.');
         string typeName = what.Substring(0, dot), methodName = what.Substring(dot + 1);
         var type = typeof(GameScript).Assembly.GetType(typeName.Split('#')[0]) ?? throw new ArgumentException("no type " + typeName);
-        if (type.GetField(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null && Scene.Field<object>(Target(typeName), methodName) is UnityEngine.UI.Button button)
+        if (!type.IsSubclassOf(typeof(Component)))
+            throw new ArgumentException("no button presses " + what);
+        var field = Scene.Field<object>(Target(typeName), methodName);
+        if ((field as UnityEngine.UI.Button ?? (field as GameObject)?.GetComponent<UnityEngine.UI.Button>()) is UnityEngine.UI.Button button)
         {
-            button.OnPointerClick(null); // a button whose listeners the code adds itself
+            button.OnPointerClick(null); // a button (or the button of an object) whose listeners the code or the scene adds
             return;
         }
-        var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
-            .Where(m => m.Name == methodName).OrderBy(m => m.GetParameters().Length == (arg == null ? 0 : 1) ? 0 : 1).First();
+        // A button calls a public instance method of a component in the scene, nothing else.
+        var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == methodName && !m.IsSpecialName)
+            .OrderBy(m => m.GetParameters().Length == (arg == null ? 0 : 1) ? 0 : 1).FirstOrDefault() ?? throw new ArgumentException("no button presses " + what);
         var parameters = method.GetParameters();
         var args = parameters.Select((p, i) => i == 0 && arg != null ? Convert(arg, p.ParameterType)
             : p.HasDefaultValue ? p.DefaultValue : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray();
-        method.Invoke(method.IsStatic ? null : Target(typeName), args);
+        method.Invoke(Target(typeName), args);
     }
 
     static object Convert(string text, Type type)

@@ -52,6 +52,14 @@ public class WorldTourTests
         return show.Contains("state: Won");
     }
 
+    // `pass <stars>`: the test's own in-process call of the briefing's cheat (no button calls it), passing its city with that many stars.
+    internal static bool PassCity(string line)
+    {
+        if (line.StartsWith("pass "))
+            typeof(CityBriefingPopup).GetMethod("PassCity", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Popup.CurrentPopup, new object[] { int.Parse(line.Substring(5)) });
+        return line.StartsWith("pass ");
+    }
+
     internal static string Data(string prefs)
     {
         var data = HostRun.NewData();
@@ -71,7 +79,7 @@ public class WorldTourTests
         using (var host = new HostRun.Live(data))
         {
             host.Do("wait 2; click StartScreenUI.StartTournament; type UserInvitationPopup.input Ann; click UserInvitationPopup.OkButton; click TutorialPopup.CloseButton; wait 8; "
-                + "click TutorialPopup.CloseButton; wait 2; click TutorialPopup.CloseButton; click GameScreenUI.EndGame; click EndGamePopup.FinishGame; wait 31; click GameFinishedPopup.PlayAnotherTraining");
+                + "click TutorialPopup.CloseButton; wait 2; click GameScreenUI.hintButton; click GameScreenUI.EndGame; click EndGamePopup.FinishGame; wait 31; click GameFinishedPopup.PlayAnotherTraining");
             var briefing = host.Do("click WTCountry.CityClicked 0; show");
             Assert.Contains("cityDesc: The city that never sleeps", briefing);
             Assert.Contains("TournamentScreenUI/cityName: New York", host.Do("click CityBriefingPopup.PlayButton; click TutorialPopup.ContinueButton; click TutorialPopup.ContinueButton; show"));
@@ -119,9 +127,9 @@ public class WorldTourTests
     public void BalloonOpensTheNextCountryWhenItsStarsAreReachedAndTheCountryIsPassed()
     {
         // The briefing's test helper passes a city with some stars.
-        string Pass(int city, int stars) => $"click WTCountry.CityClicked {city}; click CityBriefingPopup.PassCity {stars}; wait 3; click QuestsPopup.CloseButton; ";
-        var shows = HostRun.Run(Data(TutorialDone), "wait 2; click StartScreenUI.StartTournament; " + Pass(0, 2) + Pass(1, 2) + Pass(2, 2) + Pass(3, 1)
-            + "show; click BalloonPopup.goButton; show; click BalloonPopup.CloseButton; " + Pass(3, 2) + "show; click BalloonPopup.goButton; show").Split("> show");
+        string Pass(int city, int stars) => $"click WTCountry.CityClicked {city}; pass {stars}; wait 3; click QuestsPopup.CloseButton; ";
+        var shows = HostRun.InProcess(Data(TutorialDone), "wait 2; click StartScreenUI.StartTournament; " + Pass(0, 2) + Pass(1, 2) + Pass(2, 2) + Pass(3, 1)
+            + "show; click BalloonPopup.goButton; show; click BalloonPopup.CloseButton; " + Pass(3, 2) + "show; click BalloonPopup.goButton; show", PassCity).Split("> show");
         Assert.All(shows.Skip(1).Take(2), show => Assert.Contains("BalloonPopup/stars: 7/8", show));
         Assert.Contains("BalloonPopup/stars: 8/8", shows[3]);
         Assert.Contains("countryName: France", shows[4]);
