@@ -71,9 +71,7 @@ public class LeaderboardsTests
     [Fact]
     public void TutorialContestStepShowsTheContestTimeThenTheLevelsStep()
     {
-        var data = HostRun.NewData();
-        File.WriteAllText(Directory.CreateDirectory(Path.Combine(data, "players", "player1")).FullName + "/PlayerPrefs.json", "{\"TutorialState\": 80, \"TutorialSeen\": 1, \"InvitationShown\": 1}");
-        var shows = HostRun.Run(data, "wait 2; click StartScreenUI.StartTournament; click StarterPackPopup.CloseButton; show; click MagicContestPopup.CloseButton; show").Split("> show");
+        var shows = HostRun.Run(WorldTourTests.Data("{\"TutorialState\": 80, \"TutorialSeen\": 1, \"InvitationShown\": 1}"), "wait 2; click StartScreenUI.StartTournament; click StarterPackPopup.CloseButton; show; click MagicContestPopup.CloseButton; show").Split("> show");
         Assert.Matches(@"timeText: \dd \d+h \d+m", shows[1]);
         Assert.Contains("popup: TutorialPopup", shows[2]);
         Assert.Contains("[levelsView]", shows[2]);

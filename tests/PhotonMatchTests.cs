@@ -64,7 +64,7 @@ public class PhotonMatchTests
     public void APlayerJoiningTheOtherClientsRoomDealsTheDeckItSent()
     {
         var deck = Enumerable.Range(0, 52).Select(i => i % 4 + "_" + (i / 4 + 1)).ToArray();
-        var shows = Shows(HostRun.Run(QuestsTests.Data(), "wait 2; backend pvp on; photon host; click StartScreenUI.StartTraining; wait 4; show; photon 0 "
+        var shows = Shows(HostRun.Run(WorldTourTests.Data(WorldTourTests.TutorialDone), "wait 2; backend pvp on; photon host; click StartScreenUI.StartTraining; wait 4; show; photon 0 "
             + JsonConvert.SerializeObject(deck) + "; wait 1; show; tap deck; show"));
         Assert.Contains("photon: connected, room 2/2", shows[0]);
         Assert.DoesNotContain("photon sent", shows[0]);

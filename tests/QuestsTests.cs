@@ -15,7 +15,7 @@ public class QuestsTests : IDisposable
     const string TutorialDone = "{\"TutorialState\": 100, \"TutorialSeen\": 1, \"InvitationShown\": 1}";
     const string Match = "wait 16; click GameScreenUI.EndGame; click EndGamePopup.FinishGame; wait 39; ";
 
-    internal static string Data()
+    static string Data()
     {
         var data = HostRun.NewData();
         File.WriteAllText(Directory.CreateDirectory(Path.Combine(data, "players", "player1")).FullName + "/PlayerPrefs.json", TutorialDone);
