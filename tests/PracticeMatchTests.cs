@@ -17,7 +17,7 @@ public class PracticeMatchTests
     static readonly string[] Suits = { "PileSuitDiamond", "PileSuitHeart", "PileSuitSpade", "PileSuitClub" };
     static int Suit(string c) => c[0] - '0';
     static int Rank(string c) => int.Parse(c.Substring(2));
-    static bool Fits(string c, string[] pile) => pile.Length == 0 ? Rank(c) == 13 : pile[^1] != "##" && Rank(pile[^1]) == Rank(c) + 1 && Suit(pile[^1]) / 2 != Suit(c) / 2;
+    internal static bool Fits(string c, string[] pile) => pile.Length == 0 ? Rank(c) == 13 : pile[^1] != "##" && Rank(pile[^1]) == Rank(c) + 1 && Suit(pile[^1]) / 2 != Suit(c) / 2;
     static string Line(string show, string start) => show.Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith(start));
     static int Count(string show, params string[] piles) => piles.Sum(s => HostRun.Pile(show, s).Length);
 

@@ -44,10 +44,6 @@ public class SoloGameTests
 
     static int Rank(string card) => int.Parse(card.Split('_')[1]);
 
-    static bool Red(string card) => card[0] < '2';
-
-    static bool Fits(string card, string onto) => onto != "##" && Red(card) != Red(onto) && Rank(onto) == Rank(card) + 1;
-
     static readonly string[] Suits = { "PileSuitDiamond", "PileSuitHeart", "PileSuitSpade", "PileSuitClub" };
 
     // The waste's card when it goes onto a suit pile (toSuit) or a table pile, else null.
@@ -58,11 +54,8 @@ public class SoloGameTests
         if (card == null || toSuit)
             return card;
         for (int i = 1; i <= 7; i++)
-        {
-            var top = HostRun.Pile(show, "PileTable" + i).LastOrDefault();
-            if (top == null ? Rank(card) == 13 : Fits(card, top))
+            if (PracticeMatchTests.Fits(card, HostRun.Pile(show, "PileTable" + i)))
                 return card;
-        }
         return null;
     }
 
@@ -140,7 +133,7 @@ public class SoloGameTests
             for (runPile = 0; runPile < 7; runPile++)
                 for (movedPile = 0; movedPile < 7; movedPile++)
                     for (targetPile = 0; targetPile < 7; targetPile++)
-                        if (Fits(tops[movedPile], tops[runPile]) && Fits(tops[runPile], tops[targetPile]))
+                        if (PracticeMatchTests.Fits(tops[movedPile], new[] { tops[runPile] }) && PracticeMatchTests.Fits(tops[runPile], new[] { tops[targetPile] }))
                             return true;
             return false;
         });
