@@ -93,6 +93,10 @@ public class ActiveQuestsContainer
 		}
 
 		var questByTypes = GetLifeTimeQuestsByTypes ();
+		if (questByTypes == null)
+		{
+			return updated;
+		}
 		foreach (var curType in questByTypes.Keys)
 		{
 			var curQuests = questByTypes [curType];

@@ -323,6 +323,7 @@ public class GameFinishedPopup : Popup
 
 	public override void ClosePopup()
 	{
+		SingleScript<Pinger>.I.connectionLostAction -= ConnectionLost;
 		SingleScript<GameScript>.I.FinishGame(true);
 		base.ClosePopup();
 	}

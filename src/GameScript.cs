@@ -979,6 +979,10 @@ public class GameScript : SingleScript<GameScript>
 
     public void RestartGame()
     {
+        curPoints = 0;
+        opponentPoints = 0;
+        playerFinishedGame = false;
+        turnCount = 0;
         FinishGame(false);
         PhotonEventsReceiver.OnEvent((byte)NetworkEventType.GameStarted, ShuffledDeck,0);
     }
@@ -997,10 +1001,10 @@ public class GameScript : SingleScript<GameScript>
                 }
             }
 
-            for (int i = 0; i < 100; i++)
+            for (int i = deck.Length - 1; i > 0; i--)
             {
-                int rnd1 = UnityEngine.Random.Range(0, deck.Length);
-                int rnd2 = UnityEngine.Random.Range(0, deck.Length);
+                int rnd1 = i;
+                int rnd2 = UnityEngine.Random.Range(0, i + 1);
                 string temp = deck[rnd1];
                 deck[rnd1] = deck[rnd2];
                 deck[rnd2] = temp;

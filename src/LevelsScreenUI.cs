@@ -55,7 +55,7 @@ public class LevelsScreenUI : ScreenUI
         {
             nextBadge.gameObject.SetActive(false);
             nextBadgeName.gameObject.SetActive(false);
-            badgeProgress.anchorMax = new Vector2(badgeProgress.anchorMax.x, badgeProgress.anchorMax.y);
+            badgeProgress.anchorMax = new Vector2(1, badgeProgress.anchorMax.y);
         }
     }
 

@@ -40,7 +40,7 @@ public class LoadingScreen : ScreenUI
     IEnumerator ProgressCoroutine(float time)
     {
         float curTime = 0;
-        float startWidth = 0;
+        float startWidth = time == fastTime ? progressbar.anchorMax.x : 0;
         float dist = 1 - startWidth;
         while (curTime < time)
         {

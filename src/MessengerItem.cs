@@ -107,7 +107,7 @@ public class MessengerItem : MonoBehaviour
 
         if (avatar != null)
         {
-            Destroy(avatar);
+            Destroy(avatar.gameObject);
         }
 
         UIAvatarModel avaModel = new UIAvatarModel();
@@ -164,6 +164,10 @@ public class MessengerItem : MonoBehaviour
             {
                 if (this == null)
                     return;
+
+                avatar.SetWaitingActive(false);
+                avaModel.avatarSprite = DataManager.I.defaultAvatar;
+                avatar.SetPlayer(avaModel);
             });
 
         #endregion

@@ -210,7 +210,7 @@ public class MessengerScreenUI : ScreenUI
             PlayerProfile.ChangeMagic(magicSumm);
         }
 
-        messages = MessagesManager.CachedMessages;
+        messages = MessagesManager.CachedMessages.Where(a => a.messageType == MessagesManager.MessageType.Gift).ToList();
         ShowMessages();
     }
 

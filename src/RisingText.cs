@@ -6,7 +6,7 @@ public class RisingText : MonoBehaviour {
    private float alpha, life_loss;
    private Camera cam;
     // Use this for initialization
-    void Start () {
+    void Awake () {
        alpha = 1f;
         cam = Camera.main;
         

@@ -43,6 +43,9 @@ public class StartScreenUI : ScreenUI
 
         magicCount.text = PlayerProfile.Magic.ToString();
 
+        FBManager.I.event_loginSuccess -= CheckFacebookConnected;
+        FBManager.I.event_loginChangeAccount -= CheckFacebookConnected;
+        FBManager.I.event_logout -= CheckFacebookConnected_OnLogout;
         if (!FBManager.I.IsLoggedIn)
         {
             FBManager.I.event_loginSuccess += CheckFacebookConnected;
@@ -76,7 +79,7 @@ public class StartScreenUI : ScreenUI
         {
             nextBadge.gameObject.SetActive(false);
             nextBadgeName.gameObject.SetActive(false);
-            badgeProgress.anchorMax = new Vector2(badgeProgress.anchorMax.x, badgeProgress.anchorMax.y);
+            badgeProgress.anchorMax = new Vector2(1, badgeProgress.anchorMax.y);
         }
 
         UpdateMessages();
@@ -184,11 +187,10 @@ public class StartScreenUI : ScreenUI
         FBManager.I.event_logout -= CheckFacebookConnected_OnLogout;
     }
 
-    bool TryShowInvitationPopup()
+    bool TryShowInvitationPopup(Action action)
     {
         if (!FBManager.I.IsLoggedIn && !SaveManager.GetInvitationShown())
         {
-            Action action = StartTournament;
             Popup.ShowPopup(PopupType.UserInvitation, action);
             return true;
         }
@@ -197,7 +199,7 @@ public class StartScreenUI : ScreenUI
 
     public void StartTraining()
     {
-        if (TryShowInvitationPopup())
+        if (TryShowInvitationPopup(StartTraining))
         {
             return;
         }
@@ -219,7 +221,7 @@ public class StartScreenUI : ScreenUI
     {
         SoundController.PlaySound(AudioClipName.cards_button_click01);
 
-        if (TryShowInvitationPopup())
+        if (TryShowInvitationPopup(StartTournament))
         {
             return;
         }

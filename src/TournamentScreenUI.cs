@@ -189,6 +189,7 @@ public class TournamentScreenUI : ScreenUI
 
                     break;
                 case TournamentStage.Won:
+                    SingleScript<Pinger>.I.connectionLostAction -= Close;
                     SoundController.PlaySound(AudioClipName.cards_win_tournament);
                     glow.SetActive(true);
                     if (cupAnimation.gameObject.activeInHierarchy)
@@ -254,7 +255,7 @@ public class TournamentScreenUI : ScreenUI
             o.StartFinding();
         });
 
-        int playerPairIndex = UnityEngine.Random.Range(0, avatarPairs_quater.Count - 1);
+        int playerPairIndex = UnityEngine.Random.Range(0, avatarPairs_quater.Count);
         int oppIndex = 0;
         int oppPrevPlayerIndex = 0;
 
@@ -307,7 +308,7 @@ public class TournamentScreenUI : ScreenUI
                         opps[index].badge = PlayerProfile.Badge;
                         if (opps[index].avatarSprite == AvatarSpritesContainer.I.avatars[0])
                         {
-                            opps[index].avatarSprite = AvatarSpritesContainer.I.avatars[UnityEngine.Random.Range(0, AvatarSpritesContainer.I.avatars.Length - 1)];
+                            opps[index].avatarSprite = AvatarSpritesContainer.I.avatars[UnityEngine.Random.Range(1, AvatarSpritesContainer.I.avatars.Length)];
                         }
                         opponents[index].SetPlayer(opps[index]);
                         readyCount++;

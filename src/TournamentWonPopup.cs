@@ -89,6 +89,7 @@ public class TournamentWonPopup : Popup
 		{
 			subscriptionIsOffText.transform.parent.GetComponent<Button>().enabled = true;
 		}
+		blockButtons = true;
 		DeferredRun.Run(0.1f, () => { StartCoroutine(EffectsCoroutine()); });
 	}
 

@@ -61,7 +61,7 @@ public class TrainingScreenUI : ScreenUI
 
             if (opp[0].avatarSprite == AvatarSpritesContainer.I.avatars[0])
             {
-                opp[0].avatarSprite = AvatarSpritesContainer.I.avatars[UnityEngine.Random.Range(0, AvatarSpritesContainer.I.avatars.Length - 1)];
+                opp[0].avatarSprite = AvatarSpritesContainer.I.avatars[UnityEngine.Random.Range(1, AvatarSpritesContainer.I.avatars.Length)];
             }
 
             screenCoroutines.Add(StartCoroutine(FakeMatchmakingDelay(opp[0])));

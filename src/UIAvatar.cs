@@ -82,7 +82,7 @@ public class UIAvatar : MonoBehaviour
 		}
 		else 
 		{
-            badges.ForEach(b => b.sprite = SOSingleton<BadgeSpritesProvider>.I.badgeSprites[model.badge]);
+            badges.ForEach(b => { b.gameObject.SetActive(true); b.sprite = SOSingleton<BadgeSpritesProvider>.I.badgeSprites[model.badge]; });
 		}
 	}
 

@@ -40,7 +40,9 @@ public static class HostRun
     public static string InProcess(string data, string input, Func<string, bool> own, string player = "player1")
     {
         UnityEngine.EngineLoop.Reset();
-        // What an earlier start in this process can leave behind, unlike a new process: a save in flight, another player's board, the country shown, the store's subscription.
+        // What an earlier start in this process can leave behind, unlike a new process: a save in flight, another player's board, the country shown, the store's subscription, its game's Photon receivers.
+        foreach (var receiver in typeof(PhotonEventsReceiver).GetFields())
+            receiver.SetValue(null, (Action<object>)delegate { });
         typeof(PlayerProfile).GetField("isSaving", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         ((System.Collections.IDictionary)typeof(UnityEngine.Purchasing.StoreStandIn).GetField("keptReceipts", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         LeaderboardsManager.CachedLeaderboards = null;

@@ -44,6 +44,30 @@ public class MessengerTests
         Assert.Equal(8, (int)User(data, "Guest_1")["hintsCount"]);
     }
 
+    // A player's gift shows the sender's badge; an ask for hints is no gift: Accept's refreshed list leaves it out too.
+    [Fact]
+    public void GiftListShowsTheSendersBadgeAndNoAskAfterAccept()
+    {
+        var data = HostRun.NewData();
+        HostRun.Run(data, "wait 2");
+        var all = JObject.Parse(File.ReadAllText(Path.Combine(data, "mlab.json")));
+        var user = (JObject)((JObject)all["SKUsers"]).Properties().Single().Value;
+        user["__badge"] = (int)BadgeType.Pro;
+        all["SKMessages"] = JObject.FromObject(new[] { (MessagesManager.MessageType.Gift, 7), (MessagesManager.MessageType.Ask, 5) }.ToDictionary(m => "m" + m.Item2,
+            m => new { _id = "m" + m.Item2, to = (string)user["_id"], from = (string)user["_id"], messageType = m.Item1, contentType = MessagesManager.ContentType.Hints, count = m.Item2 }));
+        File.WriteAllText(Path.Combine(data, "mlab.json"), all.ToString());
+        bool badgeShown = false;
+        var show = HostRun.LastShow(HostRun.InProcess(data, "wait 2; click StartScreenUI.OpenMessenger; wait 2; badge; click MessengerScreenUI.Btn_Accept; wait 1; show", line =>
+        {
+            if (line == "badge")
+                badgeShown = Scene.Field<List<UnityEngine.UI.Image>>(Scene.Field<UIAvatar>(UnityEngine.Object.FindObjectOfType<MessengerItem>(), "avatar"), "badges").Single().gameObject.activeSelf;
+            return line == "badge";
+        }));
+        Assert.True(badgeShown);
+        Assert.Contains("typeLayouts_Player/lbl_msg: 7 hints", show);
+        Assert.DoesNotContain("5 hints", show);
+    }
+
     [Fact]
     public void HintsSentByAFriendReachThePlayerOncePerDayAndAreAcceptedUpToTheCap()
     {

@@ -95,6 +95,22 @@ public class PracticeMatchTests
         Assert.Contains("screen: StartScreenUI", host.Do("click GameScreenUI.ExitGame; click ExitConfirmationPopup.Exit; show"));
     }
 
+    // A restart (the test's own call: no button calls it) deals again from no points, whatever either side had scored.
+    [Fact]
+    public void ARestartedMatchStartsFromNoPoints()
+    {
+        var shows = HostRun.InProcess(WorldTourTests.Data(WorldTourTests.TutorialDone), "wait 2; click StartScreenUI.StartTraining; wait 8; opponent scores; show; restart; show", line =>
+        {
+            if (line == "opponent scores")
+                PhotonEventsReceiver.OnEvent((byte)NetworkEventType.CardScored, new object[] { "0_1", 5 }, 0);
+            if (line == "restart")
+                SingleScript<GameScript>.I.RestartGame();
+            return line == "opponent scores" || line == "restart";
+        }).Split("> show");
+        Assert.Contains("opponent: 5 ", shows[1]);
+        Assert.Contains("points: 0  opponent: 0  state: Play", shows[2]);
+    }
+
     [Fact]
     public void EloMovesRatingsByTheExpectedScore()
     {

@@ -60,6 +60,16 @@ public class StartTests
         Assert.Contains("popup: ConnectionFailedPopup", shows[2]);
     }
 
+    // A finished match's popup, once closed, leaves a later match alone when the back end goes: it pauses there.
+    [Fact]
+    public void AnOutageInALaterMatchPausesItThere()
+    {
+        var show = HostRun.LastShow(HostRun.Run(WorldTourTests.Data(WorldTourTests.TutorialDone), "wait 2; click StartScreenUI.StartTraining; wait 8; click GameScreenUI.EndGame; "
+            + "click EndGamePopup.FinishGame; wait 31; click GameFinishedPopup.PlayAnotherTraining; wait 8; backend off; wait 6; show"));
+        Assert.Contains("screen: GameScreenUI\npopup: ConnectionFailedPopup", show);
+        Assert.Contains("state: Paused", show);
+    }
+
     [Fact]
     public void MLabServerAnswersQueriesAndMissingDocumentsAsMLabDoes()
     {

@@ -88,8 +88,10 @@ public class WorldTourTests
                 stars += PlayMatch(host) ? 1 : 0;
                 host.Do("wait 10; click TutorialPopup.CloseButton");
             }
-            won = host.Do("wait 4; show");
+            won = host.Do("wait 8; show");
             map = host.Do("click TournamentWonPopup.Close; click RateAppPopup.StarClicked 2; click RateAppPopup.RateButton; wait 6; show");
+            // The won tournament's screen is left behind: an outage keeps the map.
+            Assert.Contains("screen: WorldTourScreen", host.Do("backend off; wait 6; show"));
         }
         var points = Regex.Match(won, "popup: TournamentWonPopup.*curPoints: (\\d+)", RegexOptions.Singleline).Groups[1].Value;
         Assert.Contains($"playerScore: {points}/", won);
