@@ -48,6 +48,7 @@ public class ImagesDownloader : SSingleton<ImagesDownloader>
                     CallFail(filename, "Can't load from resources");
                 },
                 logAction);
+            return;
         }
 
         LoadFromStreamingAssets(

@@ -110,6 +110,10 @@ public class SettingsTests
             File.WriteAllBytes(CachePath(root + "cached.png"), Png(9, 3));
             Assert.Equal(3, Load(root + "cached.png").Item1.texture.height);
             Assert.Equal((null, true), Load(root + "missing.png"));
+            // A {resources} url is read from the Resources alone: missing there, it fails each time, though its file name is cached.
+            File.WriteAllBytes(CachePath("{resources}/gone"), Png(9, 3));
+            Assert.Equal((null, true), Load("{resources}/gone"));
+            Assert.Equal((null, true), Load("{resources}/gone"));
         }
         finally
         {
