@@ -325,7 +325,7 @@ public class MLabTempStuff : SSingleton<MLabTempStuff> {
 
     public IEnumerator GetDeckIds(int totalDecksCount, Action<List<MLabDeck>> callback) {
         const int MAX_LIMIT = 100;
-        int count = 20000;
+        int count = totalDecksCount;
 
         List<MLabDeck> decks = new List<MLabDeck>();
 
@@ -334,7 +334,7 @@ public class MLabTempStuff : SSingleton<MLabTempStuff> {
 
         DateTime startTime = DateTime.Now;
 
-        int callsCount = count / MAX_LIMIT;
+        int callsCount = (count + MAX_LIMIT - 1) / MAX_LIMIT;
         for (int i = 0; i < callsCount; i++) {
             callsInProgress++;
             SSingleton<MLabCalls>.I.GetDocuments(MLabCalls.Collection.SKDecks, MAX_LIMIT * i, MAX_LIMIT, string.Empty
@@ -424,7 +424,7 @@ public class MLabTempStuff : SSingleton<MLabTempStuff> {
 
         DateTime startTime = DateTime.Now;
 
-        int callsCount = count / MAX_LIMIT;
+        int callsCount = (count + MAX_LIMIT - 1) / MAX_LIMIT;
         for (int i = 0; i < callsCount; i++) {
             callsInProgress++;
             SSingleton<MLabCalls>.I.GetDocuments(MLabCalls.Collection.SKGames, MAX_LIMIT * i, MAX_LIMIT, string.Empty
@@ -484,7 +484,6 @@ public class MLabTempStuff : SSingleton<MLabTempStuff> {
 
               , delegate(string error) {
                     callsInProgress--;
-                    gamesWithoutDecks.Add(curgame);
                     Debug.LogError(error);
                 }
             );

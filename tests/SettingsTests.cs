@@ -156,14 +156,25 @@ public class SettingsTests
             int decks = -1, games = -1;
             tools.GetDecksCount(n => decks = n);
             tools.GetGamesCount(n => games = n);
-            List<MLabDeck> deckList = null;
-            tools.StartCoroutine(tools.GetDeckIds(decks, d => deckList = d));
-            EngineLoop.Run(8);
+            EngineLoop.Run(0.2f);
             Assert.Equal((1, 2), (decks, games));
+            // The pages that the counts fill, the last one short: the one deck at once, both games.
+            List<MLabDeck> deckList = null;
+            List<MLabGame> all = null;
+            tools.StartCoroutine(tools.GetDeckIds(decks, d => deckList = d));
+            EngineLoop.Run(0.5f);
+            tools.StartCoroutine(tools.GetGamesIds(games, g => all = g));
+            EngineLoop.Run(0.5f);
             Assert.Equal("deck1", deckList.Single()._id);
+            Assert.Equal(new[] { "game1", "game2" }, all.Select(g => g._id));
 
-            var all = new List<MLabGame> { new MLabGame { _id = "game1", deckId = "deck1" }, new MLabGame { _id = "game2", deckId = "gone" } };
+            // A lookup that fails marks no game as deckless.
             List<MLabGame> orphans = null;
+            server.Reachable = false;
+            tools.StartCoroutine(tools.GetGamesWithoutDecks(all, g => orphans = g));
+            EngineLoop.Run(0.5f);
+            Assert.Empty(orphans);
+            server.Reachable = true;
             tools.StartCoroutine(tools.GetGamesWithoutDecks(all, g => orphans = g));
             EngineLoop.Run(0.5f);
             Assert.Equal("game2", orphans.Single()._id);
