@@ -1048,7 +1048,7 @@ public class PlayerProfile
 
             if (curPaidDelta < 0)
             {
-                if (prof.freeMagicCount < Mathf.Abs(curPaidDelta))
+                if (prof.paidMagicCount < Mathf.Abs(curPaidDelta))
                 {
                     curFree += curPaidDelta + prof.paidMagicCount;
                     curPaid = 0;

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Facebook.Unity;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
@@ -84,6 +85,21 @@ public class ShopTests
         }
         var saved = HostRun.Run(data, "wait 2; show", "payer");
         Assert.Contains("StartScreenUI/magicCount: 30", saved);
+    }
+
+    // Magic spent past the free count comes off the stored paid count (`magic N`: the test's own change, paid when added, as a bought pack).
+    [Fact]
+    public void MagicSpentPastTheFreeCountComesOffTheStoredPaidCount()
+    {
+        var data = HostRun.NewData();
+        HostRun.InProcess(data, "wait 2; magic 10; wait 1; magic -10; wait 1; magic -1; wait 1", line =>
+        {
+            if (line.StartsWith("magic "))
+                PlayerProfile.ChangeMagic(int.Parse(line.Substring(6)), true);
+            return line.StartsWith("magic ");
+        });
+        var user = (JObject)((JObject)JObject.Parse(File.ReadAllText(Path.Combine(data, "mlab.json")))["SKUsers"]).Properties().Single().Value;
+        Assert.Equal((0, 9), ((int)user["freeMagicCount"], (int)user["paidMagicCount"]));
     }
 
     [Fact]
