@@ -30,7 +30,7 @@ public static class LeaderboardsManager
                 var prefix = "Badge_";
                 if(tags == null)
                     UnityEngine.Debug.Log(tags == null);
-                foreach (var tag in tags)
+                foreach (var tag in tags ?? new List<string>())
                 {
                     var ind = tag.IndexOf(prefix);
                     if (ind == -1)

@@ -107,6 +107,12 @@ public class LeaderboardsTests
     }
 
     [Fact]
+    public void EntrySentWithoutTagsHasNoBadge()
+    {
+        Assert.Equal(BadgeType.None, PlayFab.Json.JsonWrapper.DeserializeObject<LeaderboardsManager.LeaderboardEntry>("{\"rank\": 1, \"name\": \"Bob\"}").Badge);
+    }
+
+    [Fact]
     public void WonTournamentPassingMilestonesSendsTheirMagicAsSelfGifts()
     {
         EngineLoop.Reset();
