@@ -143,7 +143,7 @@ public static class MessagesManager
 		}
 		return (
 			from a in ids
-			where !messageModels.Any<MessagesManager.MessageModel>((MessagesManager.MessageModel b) => (b.messageType == msgType && b.to == a) || b.to_fbId == a)
+			where !messageModels.Any<MessagesManager.MessageModel>((MessagesManager.MessageModel b) => b.messageType == msgType && (b.to == a || b.to_fbId == a))
 			select a).ToList<string>();
 	}
 

@@ -110,6 +110,7 @@ public class MessengerTests
             new Msg { messageType = MessagesManager.MessageType.Ask, to = "P3", to_fbId = "F3", date = today },
         }));
         Assert.Equal(new[] { "P2", "P3" }, MessagesManager.FilterIds(new List<string> { "P1", "P2", "P3" }, MessagesManager.MessageType.Gift));
+        Assert.Equal(new[] { "F3" }, MessagesManager.FilterIds(new List<string> { "F1", "F3" }, MessagesManager.MessageType.Gift));
         Assert.Equal(new[] { "P1", "P3" }, JsonWrapper.DeserializeObject<List<Msg>>(SaveManager.GetSendedMessagesInfo()).Select(m => m.to));
         Assert.Equal(new[] { "F1" }, MessagesManager.GetExcludedFbIds(MessagesManager.MessageType.Gift));
     }
