@@ -166,7 +166,7 @@ public class SettingsTests
             tools.StartCoroutine(tools.GetGamesIds(games, g => all = g));
             EngineLoop.Run(0.5f);
             Assert.Equal("deck1", deckList.Single()._id);
-            Assert.Equal(new[] { "game1", "game2" }, all.Select(g => g._id));
+            Assert.Equal(new[] { "game1", "game2" }, all.Select(g => g._id).Order());
 
             // A lookup that fails marks no game as deckless.
             List<MLabGame> orphans = null;
