@@ -72,7 +72,7 @@ public class CloudScript : SingleScript<CloudScript>
     {
         GetGamesCountByDeckId(deck._id, delegate (int gamesWithThisDeckCount)
         {
-            if (gamesWithThisDeckCount > PlayfabTitleData.Settings.MaxSavedGamesPerDeck)
+            if (gamesWithThisDeckCount >= PlayfabTitleData.Settings.MaxSavedGamesPerDeck)
             {
                 return;
             }
@@ -94,7 +94,7 @@ public class CloudScript : SingleScript<CloudScript>
 
             CloudScriptSessionUserInfo.GetLastPlayedDeckIds(delegate (List<string> lastPlayedDecksIds)
             {
-                while (lastPlayedDecksIds.Count > PlayfabTitleData.Settings.MaxLastPlayedExcludedGames)
+                while (lastPlayedDecksIds.Count >= PlayfabTitleData.Settings.MaxLastPlayedExcludedGames)
                 {
                     lastPlayedDecksIds.RemoveAt(0);
                 }
@@ -247,7 +247,7 @@ public class CloudScript : SingleScript<CloudScript>
                             }
                         });
 
-                        while (lastPlayedDecksIds.Count > PlayfabTitleData.Settings.MaxLastPlayedExcludedGames)
+                        while (lastPlayedDecksIds.Count >= PlayfabTitleData.Settings.MaxLastPlayedExcludedGames)
                         {
                             lastPlayedDecksIds.RemoveAt(0);
                         }
@@ -291,9 +291,13 @@ public class CloudScript : SingleScript<CloudScript>
     /// <summary>
     /// Save profile to mLab cloud
     /// </summary>
-    private void SaveCurrentPlayerProfile(MLabProfile profile, Action callback)
+    private void SaveCurrentPlayerProfile(MLabProfile profile, Action callback, Action fail)
     {
-        SSingleton<MLabCalls>.I.UpdateDocument(MLabCalls.Collection.SKUsers, NetworkManager.I.PlayFabId, JsonWrapper.SerializeObject(profile), callback, Debug.LogError, false);
+        SSingleton<MLabCalls>.I.UpdateDocument(MLabCalls.Collection.SKUsers, NetworkManager.I.PlayFabId, JsonWrapper.SerializeObject(profile), callback, delegate (string error)
+        {
+            Debug.LogError(error);
+            fail.Call();
+        }, false);
     }
 
     public static bool CheckIfDocumentNotFoundInMLab(string response)
@@ -351,7 +355,7 @@ public class CloudScript : SingleScript<CloudScript>
             {
                 rez.Tags.Do(a =>
                 {
-                    if ( !a.Contains(curBadgeName))
+                    if (a.Contains("Badge_") && a.Replace(namespaceToken, string.Empty) != curBadgeName)
                     {
                         string badge = a.Replace(namespaceToken, string.Empty);
 
@@ -409,7 +413,7 @@ public class CloudScript : SingleScript<CloudScript>
                     SaveCurrentPlayerProfile(profile, delegate
                     {
                         callback.Call(profile);
-                    });
+                    }, fail);
                 });
             }
             else

@@ -128,7 +128,7 @@ public class PracticeMatchTests
         var mlab = new MLabServer(Path.Combine(HostRun.NewData(), "mlab.json"), "key");
         mlab.Start();
         var settings = PlayfabTitleData.Settings;
-        PlayfabTitleData.Settings = new PlayfabTitleData.TitleSettings { MLabBaseUrl = mlab.BaseUrl, MLabDBName = "db", MLabKey = "key" };
+        PlayfabTitleData.Settings = new PlayfabTitleData.TitleSettings { MLabBaseUrl = mlab.BaseUrl, MLabDBName = "db", MLabKey = "key", MaxSavedGamesPerDeck = 5 };
         EngineLoop.Reset();
         new GameObject("cloud").AddComponent<CloudScript>();
         var saves = new PlayfabSavesProvider();
