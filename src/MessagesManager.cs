@@ -181,7 +181,7 @@ public static class MessagesManager
 	{
 		yield return null;
 		string str = string.Concat(new string[] { PlayfabTitleData.Settings.MLabBaseUrl, PlayfabTitleData.Settings.MLabDBName, "/collections/SKMessages?q={\"to\": \"", SingleScript<NetworkManager>.I.PlayFabId, "\"}&apiKey=", PlayfabTitleData.Settings.MLabKey });
-		WWW www = new WWW(str);
+		using WWW www = new WWW(str);
 		while (!www.isDone)
 		{
 			yield return new WaitForEndOfFrame();
@@ -246,7 +246,7 @@ public static class MessagesManager
 	{
 		yield return null;
 		string str = string.Concat(new string[] { PlayfabTitleData.Settings.MLabBaseUrl, PlayfabTitleData.Settings.MLabDBName, "/collections/SKUsers?q={\"_id\": \"", id, "\"}&f={\"avatarURL\": 1, \"__badge\": 1, \"playerName\": 1}&apiKey=", PlayfabTitleData.Settings.MLabKey });
-		WWW www = new WWW(str);
+		using WWW www = new WWW(str);
 		while (!www.isDone)
 		{
 			yield return new WaitForEndOfFrame();
@@ -393,7 +393,7 @@ public static class MessagesManager
 	{
 		yield return null;
 		string str = string.Concat(new string[] { PlayfabTitleData.Settings.MLabBaseUrl, PlayfabTitleData.Settings.MLabDBName, "/collections/SKMessages/", msg._id, "?apiKey=", PlayfabTitleData.Settings.MLabKey });
-		UnityWebRequest unityWebRequest = UnityWebRequest.Put(str, JsonWrapper.SerializeObject(msg));
+		using UnityWebRequest unityWebRequest = UnityWebRequest.Put(str, JsonWrapper.SerializeObject(msg));
 		unityWebRequest.uploadHandler.contentType = "application/json";
 		yield return unityWebRequest.Send();
 		if (!string.IsNullOrEmpty(unityWebRequest.error))
@@ -432,9 +432,9 @@ public static class MessagesManager
 	{
 		yield return null;
 		string str = string.Concat(new string[] { PlayfabTitleData.Settings.MLabBaseUrl, PlayfabTitleData.Settings.MLabDBName, "/collections/SKMessages/", messageId, "?apiKey=", PlayfabTitleData.Settings.MLabKey });
-		UnityWebRequest unityWebRequest = UnityWebRequest.Delete(str);
+		using UnityWebRequest unityWebRequest = UnityWebRequest.Delete(str);
 		yield return unityWebRequest.Send();
-		if (unityWebRequest.isHttpError)
+		if (unityWebRequest.isNetworkError || unityWebRequest.isHttpError)
 		{
 			if (fail != null)
 			{
