@@ -158,7 +158,7 @@ public class MLabCalls : SSingleton<MLabCalls> {
               , string.Empty
               , (string str) => {
                     int count = -1;
-                    int.TryParse(str, out count);
+                    if (!int.TryParse(str, out count)) count = -1;
 
                     if (count != -1) {
                         CustomExtensions.Call(success, count);
@@ -262,7 +262,7 @@ public class MLabCalls : SSingleton<MLabCalls> {
             uploadHandler = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(data));
         }
 
-        UnityWebRequest req = new UnityWebRequest(url, method, downloadHandler, uploadHandler);
+        using UnityWebRequest req = new UnityWebRequest(url, method, downloadHandler, uploadHandler);
 
         if (uploadHandler != null) {
             req.uploadHandler.contentType = "application/json";
