@@ -223,7 +223,7 @@ public class ImagesDownloader : SSingleton<ImagesDownloader>
         {
             var downloadUrl = url.Replace(IMAGE_URL_SERVER_TOKEN, BACKEND_LINK);
             
-            WWW www = new WWW(downloadUrl);
+            using WWW www = new WWW(downloadUrl);
             while (!www.isDone)
             {
                 yield return null;
@@ -296,7 +296,7 @@ public class ImagesDownloader : SSingleton<ImagesDownloader>
         try
         {
             string path = Application.temporaryCachePath + "/" + directory;
-            if (!Directory.Exists(directory))
+            if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
             }
