@@ -285,6 +285,7 @@ public  class  FBManager :  SSingleton<FBManager>
 					},
 					(error) =>
 					{
+						Debug.LogError(error.GenerateErrorReport());
 					});
 			}
 		});

@@ -23,7 +23,7 @@ public class GetAsyncCall : MonoBehaviour
         Action<string> error)
     {
         var headers = new Dictionary<string, string> { { "Content-Type","application/json"} };
-        var request = new WWW(url, Encoding.UTF8.GetBytes(LitJson.JsonMapper.ToJson(model)), headers);
+        using var request = new WWW(url, Encoding.UTF8.GetBytes(LitJson.JsonMapper.ToJson(model)), headers);
         while (!request.isDone)
         {
             yield return new WaitForEndOfFrame();
@@ -39,5 +39,6 @@ public class GetAsyncCall : MonoBehaviour
             if (success != null)
                 success(request.text);
         }
+        Destroy(gameObject);
     }
 }

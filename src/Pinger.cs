@@ -27,7 +27,7 @@ public class Pinger : SingleScript<Pinger>
                 continue;
 
             var url = settings.MLabBaseUrl + settings.MLabDBName + "/collections/SKMiscData?c=true&apiKey=" + settings.MLabKey;
-            var req = new UnityWebRequest(url, "GET", new DownloadHandlerBuffer(), null);
+            using var req = new UnityWebRequest(url, "GET", new DownloadHandlerBuffer(), null);
             yield return req.Send();
 
             bool answered = string.IsNullOrEmpty(req.error);
