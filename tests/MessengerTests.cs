@@ -13,7 +13,7 @@ public class MessengerTests
     // The back end's record of a player (all players share the data folder's mlab.json).
     static JObject Users(string data) => (JObject)JObject.Parse(File.ReadAllText(Path.Combine(data, "mlab.json")))["SKUsers"];
 
-    static JObject User(string data, string name) => Users(data).Properties().Select(p => (JObject)p.Value).Single(u => (string)u["playerName"] == name);
+    internal static JObject User(string data, string name) => Users(data).Properties().Select(p => (JObject)p.Value).Single(u => (string)u["playerName"] == name);
 
     // Sets the player's hints on the server while no start runs.
     static void SetHints(string data, string name, int hints)

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using Facebook.Unity;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
@@ -98,7 +97,7 @@ public class ShopTests
                 PlayerProfile.ChangeMagic(int.Parse(line.Substring(6)), true);
             return line.StartsWith("magic ");
         });
-        var user = (JObject)((JObject)JObject.Parse(File.ReadAllText(Path.Combine(data, "mlab.json")))["SKUsers"]).Properties().Single().Value;
+        var user = MessengerTests.User(data, "Guest_1");
         Assert.Equal((0, 9), ((int)user["freeMagicCount"], (int)user["paidMagicCount"]));
     }
 
