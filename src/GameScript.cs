@@ -4,7 +4,6 @@ using System.Linq;
 using System;
 using System.Collections;
 using ExitGames.Client.Photon;
-using UI;
 
 public class GameScript : SingleScript<GameScript>
 {

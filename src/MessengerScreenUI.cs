@@ -1,5 +1,4 @@
 using Facebook.Unity;
-using Hello;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
