@@ -23,12 +23,7 @@ public class DeferredRun : SingleScript<DeferredRun>
         return I.StartCoroutine(RunWhen(condition, action));
     }
 
-    public static Coroutine RunNextFrame_real(Action action)
-    {
-        return I.StartCoroutine(NextFrame(action));
-    }
-
-    public static Coroutine RunNextFrame_s(Action action)
+    public static Coroutine RunNextFrame(Action action)
     {
         return I.StartCoroutine(NextFrame(action));
     }

@@ -296,7 +296,7 @@ public class GameScript : SingleScript<GameScript>
         savesProvider.SetDeck(deck);
         if (Pile.cardAdded != null)
         {
-            DeferredRun.RunNextFrame_real(() =>
+            DeferredRun.RunNextFrame(() =>
             {
                 soloMovesCount--;
                 Pile.cardAdded(piles[PileType.PileTable7], piles[PileType.PileTable7].LastCard);

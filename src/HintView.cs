@@ -89,7 +89,7 @@ public class HintView : MonoBehaviour
         float lastCardMinY = lastCard.transform.localPosition.y - lastCard.sizeDelta.y / 2;
         Vector2 size = new Vector2(firstCardMaxX - lastCardMinX, firstCardMaxY - lastCardMinY);
         highlight.sizeDelta = size + new Vector2(17f, 13f);
-        DeferredRun.RunNextFrame_real(() =>
+        DeferredRun.RunNextFrame(() =>
         {
             highlight.GetComponent<Image>().enabled = true;
             if (highlight == targetHighlight)

@@ -129,7 +129,7 @@ public class LeaderboardsScreenUI : ScreenUI
             btn_Global_Shadow.SetActive(true);
             btn_Friends_Shadow.SetActive(false);
         }
-        DeferredRun.RunNextFrame_s(TryFocusOnCurPlayer);
+        DeferredRun.RunNextFrame(TryFocusOnCurPlayer);
     }
 
     LeaderboardItem AddItem(int curItemsCount)

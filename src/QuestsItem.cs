@@ -134,7 +134,7 @@ public class QuestsItem : MonoBehaviour
 					a.color = new Color (1f, 1f, 1f, 0f);
 				});
 
-				DeferredRun.RunNextFrame_s (() => 
+				DeferredRun.RunNextFrame (() => 
 				{
 					EventSystemEnabler.I.Enable ();
 					PlayerProfile.ActiveQuests.ClaimQuest (activeQuest);

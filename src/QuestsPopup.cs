@@ -172,7 +172,7 @@ public  class  QuestsPopup :  Popup
 			btn_Lifetime_Shadow.SetActive(false);
 		}
 
-		DeferredRun.RunNextFrame_s(() =>
+		DeferredRun.RunNextFrame(() =>
 		{
 			if(curItems.Count >  0)
 			{

@@ -196,7 +196,7 @@ public class Tutorial : SSingleton<Tutorial>
             SingleScript<GameScript>.I.UnpauseGame(false);
             forceCanUseMagnet = true;
             SingleScript<GameScript>.I.AutoFlyToSuit = true;
-            DeferredRun.RunNextFrame_real(() => SingleScript<GameScript>.I.CardAddedActions(piles[PileType.PileTable3], heartAce));
+            DeferredRun.RunNextFrame(() => SingleScript<GameScript>.I.CardAddedActions(piles[PileType.PileTable3], heartAce));
             CurState = State.Hints;
             DeferredRun.Run(1f, () => ShowHint());
         };

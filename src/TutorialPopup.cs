@@ -110,7 +110,7 @@ public class TutorialPopup : Popup
 		bg.SetActive (false);
 		allObjects.ForEach (a => a.SetActive (false));
 		acesView.SetActive (true);
-		DeferredRun.RunNextFrame_s (() => {
+		DeferredRun.RunNextFrame (() => {
 			for (int i = 0; i < Tutorial.objectsToHightlight.Count; i++)
 				Tutorial.objectsToHightlight [i].transform.SetParent (highlight);
 			float r = GetCurRatio ();
@@ -172,7 +172,7 @@ public class TutorialPopup : Popup
 	{		
 		bg.SetActive (false);
 		allObjects.ForEach (a => a.SetActive (false));
-		DeferredRun.RunNextFrame_s (() => {
+		DeferredRun.RunNextFrame (() => {
 			hintView.SetActive (true);
 			Tutorial.objectsToHightlight [0].transform.SetParent (highlight); 
 			hintView.transform.SetParent (Tutorial.objectsToHightlight [0].transform);		

@@ -35,7 +35,7 @@ public class WTCountry : MonoBehaviour
 			balloon.GetComponent<Animation>().Play("BalloonIdleAnimation");
 		};
 
-		DeferredRun.RunNextFrame_real(playBalloonAnimAction);
+		DeferredRun.RunNextFrame(playBalloonAnimAction);
 	}
 
 	public void FinishAllCoroutines()
@@ -63,7 +63,7 @@ public class WTCountry : MonoBehaviour
 		{
 			int curNum = i;
 			cities[cityNum].DeactivateStar(starNums[curNum]);
-			startedCoroutines.Add(DeferredRun.RunNextFrame_real(() =>
+			startedCoroutines.Add(DeferredRun.RunNextFrame(() =>
 			{
 				startedCoroutines.Add(DeferredRun.Run(curNum, () =>
 				{

@@ -192,7 +192,7 @@ public class WorldTourScreen : ScreenUI
                 flagsScrollContent.localPosition = new Vector3(flagsScrollContentBasePos - countryLocks[curCountryNum].transform.parent.localPosition.x * countryLocks[curCountryNum].transform.parent.parent.localScale.x, flagsScrollContent.localPosition.y, flagsScrollContent.localPosition.z);
             };
             
-            DeferredRun.RunNextFrame_real(scrollContentBack);
+            DeferredRun.RunNextFrame(scrollContentBack);
 
             flagsSet = true;
         }
