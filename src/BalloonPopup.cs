@@ -20,23 +20,23 @@ public class BalloonPopup : Popup
     public override void ShowPopup(object param)
     {
         base.ShowPopup(param);
-        var st = PlayerProfile.WTProgress.StarCount;
+        var starCount = PlayerProfile.WTProgress.StarCount;
         if (PlayfabTitleData.Settings.StarsNeededForCountries.Count <= (PlayerProfile.WTProgress.GetLastOpenedCountryNum() + 1))
         {
             ClosePopup();
             return;
         }
-        var nd = PlayfabTitleData.Settings.StarsNeededForCountries[PlayerProfile.WTProgress.GetLastOpenedCountryNum() + 1];
-        stars.text = st + "/" + nd;
-        var k = Mathf.Clamp01((float)st / (float)nd);
+        var starsNeeded = PlayfabTitleData.Settings.StarsNeededForCountries[PlayerProfile.WTProgress.GetLastOpenedCountryNum() + 1];
+        stars.text = starCount + "/" + starsNeeded;
+        var progress = Mathf.Clamp01((float)starCount / (float)starsNeeded);
         openedAction = (Action)param;
-        openCountryProgress.anchorMax = new Vector2(k, openCountryProgress.anchorMax.y);
+        openCountryProgress.anchorMax = new Vector2(progress, openCountryProgress.anchorMax.y);
         goButton.onClick.RemoveAllListeners();
 
         prevCountryName.text = Localization.Value(SOSingleton<WTConfigProvider>.I.countries[PlayerProfile.WTProgress.GetLastOpenedCountryNum()].countryName);
         nextCountryName.text = Localization.Value(SOSingleton<WTConfigProvider>.I.countries[PlayerProfile.WTProgress.GetLastOpenedCountryNum() + 1].countryName);
 
-        if ((st >= nd) && (PlayerProfile.WTProgress.countriesProgress[PlayerProfile.WTProgress.GetLastOpenedCountryNum()].Passed))
+        if ((starCount >= starsNeeded) && (PlayerProfile.WTProgress.countriesProgress[PlayerProfile.WTProgress.GetLastOpenedCountryNum()].Passed))
         {
             var spriteState1 = goButton.spriteState;
             spriteState1.pressedSprite = activePressedGoButtonSprite;

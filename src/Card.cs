@@ -7,11 +7,11 @@ public class Card
     Pile cardPile;
 
     public Suit CardSuit { get; private set; }
-    public CardRank Rang { get; private set; }
+    public CardRank Rank { get; private set; }
     public Pile PrevPile { get; private set; }
     public bool IsDragging { get; set; }
 
-    public string Name => (int)CardSuit + "_" + (int)Rang;
+    public string Name => (int)CardSuit + "_" + (int)Rank;
 
     public bool IsVisible => view.IsVisible();
 
@@ -20,7 +20,7 @@ public class Card
     public Card(Suit suit, CardRank rank)
     {
         CardSuit = suit;
-        Rang = rank;
+        Rank = rank;
         view = (Object.Instantiate(Resources.Load("Prefabs/Card")) as GameObject).GetComponent<CardView>();
         view.SetCardName(Name);
         view.GetComponent<DragCard>().CardScript = this;

@@ -5,9 +5,9 @@ public static class CardPlaceChecker
         Card last = pile.LastCard;
         if (last == null)
         {
-            return card.Rang == CardRank.King;
+            return card.Rank == CardRank.King;
         }
-        return last.IsRed != card.IsRed && last.Rang == card.Rang + 1;
+        return last.IsRed != card.IsRed && last.Rank == card.Rank + 1;
     }
 
     public static bool CanPlaceCardOnSuitPile(Card card, Pile pile)

@@ -81,11 +81,11 @@ public class CloudScript : SingleScript<CloudScript>
 
             CloudScriptSessionUserInfo.GetCurrentUserRating(delegate (int rating)
             {
-                int curretnUserTier = ELO.RatingToTier(rating);
+                int currentUserTier = ELO.RatingToTier(rating);
 
                 game.rating = Convert.ToInt32(rating);
 
-                game.ratingTier = curretnUserTier;
+                game.ratingTier = currentUserTier;
 
                 game.playsCount = 1;
 

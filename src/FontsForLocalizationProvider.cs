@@ -42,11 +42,11 @@ public class FontsForLocalizationProvider : ScriptableObject
     {
         string fontName = currentFontName.Split('-').Last();
         LanguageCode lang = Localization.I.CurrentLanguage;
-        fontName = GetLocalizedFontPrefx(lang) + '-' + fontName;
+        fontName = GetLocalizedFontPrefix(lang) + '-' + fontName;
         return GetFont(fontName);
     }
 
-    private string GetLocalizedFontPrefx(LanguageCode lang)
+    private string GetLocalizedFontPrefix(LanguageCode lang)
     {
         if (fontsPrefixes.ContainsKey(lang))
         {

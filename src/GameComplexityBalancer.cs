@@ -18,7 +18,7 @@ public static class GameComplexityBalancer
         }
             
         var targetWinRate = (history.Length < 10 ? PlayfabTitleData.Settings.StartWinRateForBalancer : (history.Length < 20 ? PlayfabTitleData.Settings.MedianWinRateForBalancer : PlayfabTitleData.Settings.MinWinRateForBalancer));
-        curWinRate = GetWinRate_(history);
+        curWinRate = GetWinRate(history);
   
         curGameSpeedModifyer = GetGameSpeedModifyer(targetWinRate, curWinRate);
 
@@ -48,7 +48,7 @@ public static class GameComplexityBalancer
         return 0;
     }
     
-    static float GetWinRate_(string gameHistory)
+    static float GetWinRate(string gameHistory)
     {
         if (gameHistory.Length == 0)
         {

@@ -99,7 +99,7 @@ public class GameScreenUI : ScreenUI
         PlayerProfile.hintsCountChangedAction -= HintCountChanged;
     }
 
-    public void OpponentFinishedGame(bool bla)
+    public void OpponentFinishedGame(bool playerWins)
     {
         newGameButton.SetActive(true);
     }

@@ -48,16 +48,16 @@ public class HintView : MonoBehaviour
     private void FillHint(HintViewModel hintModel)
     {
         float cardsOffset = 0f;
-        bool isFirst = false;
+        bool firstCardPlaced = false;
         foreach (string cardName in hintModel.cardNames)
         {
             Transform card = InstantiateCard(cardName);
             Vector3 pos = card.position;
             pos.y += cardsOffset;
             card.position = pos;
-            if (!isFirst)
+            if (!firstCardPlaced)
             {
-                isFirst = true;
+                firstCardPlaced = true;
                 cardsOffset -= GameView.firstShownDeltaY * transform.lossyScale.y;
             }
             else

@@ -46,13 +46,13 @@ public class LeaderboardItem : MonoBehaviour
         if (!string.IsNullOrEmpty(info.avatarUrl))
         {
             avatar.SetWaitingActive(true);
-            SSingleton<ImagesLoader>.I.LoadImage(info.avatarUrl, (Sprite tex) =>
+            SSingleton<ImagesLoader>.I.LoadImage(info.avatarUrl, (Sprite sprite) =>
             {
                 if (this == null)
                     return;
 
                 avatar.SetWaitingActive(false);
-                model.avatarSprite = tex;
+                model.avatarSprite = sprite;
                 avatar.SetPlayer(model);
             }, () =>
             {

@@ -7,7 +7,7 @@ public class LiveOpponent : Opponent
         PhotonEventsSender.RaiseEvent(NetworkEventType.AllKingsGot, null);
     }
 
-    protected override void PLayerFinishedGame()
+    protected override void PlayerFinishedGame()
     {
         PhotonEventsSender.RaiseEvent(NetworkEventType.OpponentFinishedGame, null);   
     }

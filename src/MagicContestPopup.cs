@@ -24,8 +24,8 @@ public class MagicContestPopup : Popup
     {
         base.ShowPopup(param);
 
-        int floorId = contest.Init(PlayerProfile.Score);
-        playerScore.text = PlayerProfile.Score + (floorId == -1 ? string.Empty : "/" + floorId);
+        int nextMilestonePoints = contest.Init(PlayerProfile.Score);
+        playerScore.text = PlayerProfile.Score + (nextMilestonePoints == -1 ? string.Empty : "/" + nextMilestonePoints);
 
         var timeLeft = LeaderboardsManager.CachedLeaderboards.NextReset_UTC.Subtract(System.DateTime.UtcNow);
         timeText.text = string.Format(TimeLeftFormat, timeLeft.Days, timeLeft.Hours, timeLeft.Minutes);

@@ -29,9 +29,9 @@ public class MessengerItem : MonoBehaviour
         get { return go_select.activeSelf; }
         set
         {
-            bool changeTo = go_select.activeSelf != value;
+            bool changed = go_select.activeSelf != value;
             go_select.SetActive(value);
-            if (changeTo && event_SelectChanged != null)
+            if (changed && event_SelectChanged != null)
             {
                 event_SelectChanged(this);
             }

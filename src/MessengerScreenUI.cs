@@ -131,16 +131,16 @@ public class MessengerScreenUI : ScreenUI
 
     MessengerItem AddItem(int curItemsCount)
     {
-        MessengerItem fl = (Instantiate(item_prefab.gameObject) as GameObject).GetComponent<MessengerItem>();
-        fl.gameObject.SetActive(true);
-        RectTransform rect = fl.transform as RectTransform;
+        MessengerItem newItem = (Instantiate(item_prefab.gameObject) as GameObject).GetComponent<MessengerItem>();
+        newItem.gameObject.SetActive(true);
+        RectTransform rect = newItem.transform as RectTransform;
         rect.SetParent(content);
 
         rect.anchoredPosition = new Vector2(0, -ItemHeight * curItemsCount);
         rect.localScale = (item_prefab.transform as RectTransform).localScale;
         rect.sizeDelta = (item_prefab.transform as RectTransform).sizeDelta;
 
-        return fl;
+        return newItem;
     }
 
     #region UI_Handling

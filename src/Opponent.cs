@@ -4,7 +4,7 @@ public class Opponent
     {
         SingleScript<GameScript>.I.playerWonGameAction += FinishGame;
         SingleScript<GameScript>.I.playerScoredCardAction += PlayerScoredCard;
-        SingleScript<GameScript>.I.playerFinishedGameAction += PLayerFinishedGame;
+        SingleScript<GameScript>.I.playerFinishedGameAction += PlayerFinishedGame;
     }
     public virtual void Update(float time)
     {
@@ -16,12 +16,12 @@ public class Opponent
 
     }
 
-    protected virtual void PlayerScoredCard(string card, int cuPoints)
+    protected virtual void PlayerScoredCard(string card, int curPoints)
     {
         
     }
 
-    protected virtual void PLayerFinishedGame()
+    protected virtual void PlayerFinishedGame()
     {
         
     }

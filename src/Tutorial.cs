@@ -130,7 +130,7 @@ public class Tutorial : SSingleton<Tutorial>
         }
     }
 
-    public static List<GameObject> objectsToHightlight;
+    public static List<GameObject> objectsToHighlight;
 
     public static List<Transform> objectsToHighlightParents;
 
@@ -149,46 +149,46 @@ public class Tutorial : SSingleton<Tutorial>
         if (CurState != State.Aces)
             return;
         SingleScript<GameScript>.I.AutoFlyToSuit = false;
-        objectsToHightlight = new List<GameObject>();
+        objectsToHighlight = new List<GameObject>();
         objectsToHighlightParents = new List<Transform>();
         objectsToHighlightSiblingIndices = new List<int>();
-        var queschedPiles = new List<Pile>();
-        queschedPiles.Add(piles[PileType.PileTable1]);
-        queschedPiles.Add(piles[PileType.PileTable2]);
-        queschedPiles.Add(piles[PileType.PileTable3]);
-        queschedPiles.Add(piles[PileType.PileTable4]);
-        queschedPiles.Add(piles[PileType.PileTable5]);
-        queschedPiles.Add(piles[PileType.PileTable6]);
-        queschedPiles.Add(piles[PileType.PileTable7]);
-        queschedPiles.Add(piles[PileType.Deck]);
+        var pilesToSearch = new List<Pile>();
+        pilesToSearch.Add(piles[PileType.PileTable1]);
+        pilesToSearch.Add(piles[PileType.PileTable2]);
+        pilesToSearch.Add(piles[PileType.PileTable3]);
+        pilesToSearch.Add(piles[PileType.PileTable4]);
+        pilesToSearch.Add(piles[PileType.PileTable5]);
+        pilesToSearch.Add(piles[PileType.PileTable6]);
+        pilesToSearch.Add(piles[PileType.PileTable7]);
+        pilesToSearch.Add(piles[PileType.Deck]);
         Card heartAce = null;
         Card clubAce = null;
-        foreach (var curPile in queschedPiles)
+        foreach (var curPile in pilesToSearch)
         {
             if (heartAce == null)
-                heartAce = curPile.Cards.FirstOrDefault(a => a.CardSuit == Suit.Heart && a.Rang == CardRank.Ace);
+                heartAce = curPile.Cards.FirstOrDefault(a => a.CardSuit == Suit.Heart && a.Rank == CardRank.Ace);
             if (clubAce == null)
-                clubAce = curPile.Cards.FirstOrDefault(a => a.CardSuit == Suit.Club && a.Rang == CardRank.Ace);
+                clubAce = curPile.Cards.FirstOrDefault(a => a.CardSuit == Suit.Club && a.Rank == CardRank.Ace);
         }
-        objectsToHightlight.Add(heartAce.view.gameObject);
+        objectsToHighlight.Add(heartAce.view.gameObject);
         objectsToHighlightParents.Add(heartAce.view.transform.parent);
         objectsToHighlightSiblingIndices.Add(heartAce.view.transform.GetSiblingIndex());
-        objectsToHightlight.Add(clubAce.view.gameObject);
+        objectsToHighlight.Add(clubAce.view.gameObject);
         objectsToHighlightParents.Add(clubAce.view.transform.parent);
         objectsToHighlightSiblingIndices.Add(clubAce.view.transform.GetSiblingIndex());
-        objectsToHightlight.Add(piles[PileType.PileSuitHeart].view.gameObject);
+        objectsToHighlight.Add(piles[PileType.PileSuitHeart].view.gameObject);
         objectsToHighlightParents.Add(piles[PileType.PileSuitHeart].view.transform.parent);
         objectsToHighlightSiblingIndices.Add(piles[PileType.PileSuitHeart].view.transform.GetSiblingIndex());
-        objectsToHightlight.Add(piles[PileType.PileSuitClub].view.gameObject);
+        objectsToHighlight.Add(piles[PileType.PileSuitClub].view.gameObject);
         objectsToHighlightParents.Add(piles[PileType.PileSuitClub].view.transform.parent);
         objectsToHighlightSiblingIndices.Add(piles[PileType.PileSuitClub].view.transform.GetSiblingIndex());
         SingleScript<GameScript>.I.PauseGame(false);
         System.Action closeAction = () =>
         {
-            for (int i = 0; i < objectsToHightlight.Count; i++)
+            for (int i = 0; i < objectsToHighlight.Count; i++)
             {
-                objectsToHightlight[i].transform.SetParent(objectsToHighlightParents[i]);
-                objectsToHightlight[i].transform.SetSiblingIndex(objectsToHighlightSiblingIndices[i]);
+                objectsToHighlight[i].transform.SetParent(objectsToHighlightParents[i]);
+                objectsToHighlight[i].transform.SetSiblingIndex(objectsToHighlightSiblingIndices[i]);
             }
             SingleScript<GameScript>.I.pilesToRedraw.Add(heartAce.CardPile);
             SingleScript<GameScript>.I.pilesToRedraw.Add(clubAce.CardPile);
@@ -206,18 +206,18 @@ public class Tutorial : SSingleton<Tutorial>
     public static void ShowHint()
     {
         GameScreenUI.runtime.hintButton.SetActive(true);
-        objectsToHightlight = new List<GameObject>();
+        objectsToHighlight = new List<GameObject>();
         objectsToHighlightParents = new List<Transform>();
         objectsToHighlightSiblingIndices = new List<int>();
-        objectsToHightlight.Add(GameScreenUI.runtime.hintButton);
+        objectsToHighlight.Add(GameScreenUI.runtime.hintButton);
         objectsToHighlightParents.Add(GameScreenUI.runtime.hintButton.transform.parent);
         objectsToHighlightSiblingIndices.Add(GameScreenUI.runtime.hintButton.transform.GetSiblingIndex());
         System.Action closeAction = () =>
         {
-            for (int i = 0; i < objectsToHightlight.Count; i++)
+            for (int i = 0; i < objectsToHighlight.Count; i++)
             {
-                objectsToHightlight[i].transform.SetParent(objectsToHighlightParents[i]);
-                objectsToHightlight[i].transform.SetSiblingIndex(objectsToHighlightSiblingIndices[i]);
+                objectsToHighlight[i].transform.SetParent(objectsToHighlightParents[i]);
+                objectsToHighlight[i].transform.SetSiblingIndex(objectsToHighlightSiblingIndices[i]);
             }
             CurState = State.Tournament;
         };

@@ -111,8 +111,8 @@ public class TutorialPopup : Popup
 		allObjects.ForEach (a => a.SetActive (false));
 		acesView.SetActive (true);
 		DeferredRun.RunNextFrame (() => {
-			for (int i = 0; i < Tutorial.objectsToHightlight.Count; i++)
-				Tutorial.objectsToHightlight [i].transform.SetParent (highlight);
+			for (int i = 0; i < Tutorial.objectsToHighlight.Count; i++)
+				Tutorial.objectsToHighlight [i].transform.SetParent (highlight);
 			float r = GetCurRatio ();
 			float dr169 = Mathf.Abs (0.75f - r);
 			float dr43 = Mathf.Abs (0.5625f - r);
@@ -174,10 +174,10 @@ public class TutorialPopup : Popup
 		allObjects.ForEach (a => a.SetActive (false));
 		DeferredRun.RunNextFrame (() => {
 			hintView.SetActive (true);
-			Tutorial.objectsToHightlight [0].transform.SetParent (highlight); 
-			hintView.transform.SetParent (Tutorial.objectsToHightlight [0].transform);		
+			Tutorial.objectsToHighlight [0].transform.SetParent (highlight); 
+			hintView.transform.SetParent (Tutorial.objectsToHighlight [0].transform);		
 			hintView.transform.localPosition = Vector3.zero;
-			Button hintButton = Tutorial.objectsToHightlight [0].GetComponentInChildren<Button> ();
+			Button hintButton = Tutorial.objectsToHighlight [0].GetComponentInChildren<Button> ();
 			Button.ButtonClickedEvent oldClickedEvent = hintButton.onClick;
 			Button.ButtonClickedEvent newClickedEvent = new Button.ButtonClickedEvent ();
 			newClickedEvent.AddListener (() => {
