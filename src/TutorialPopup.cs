@@ -114,51 +114,51 @@ public class TutorialPopup : Popup
 			for (int i = 0; i < Tutorial.objectsToHighlight.Count; i++)
 				Tutorial.objectsToHighlight [i].transform.SetParent (highlight);
 			float r = GetCurRatio ();
-			float dr169 = Mathf.Abs (0.75f - r);
-			float dr43 = Mathf.Abs (0.5625f - r);
+			float dr43 = Mathf.Abs (0.75f - r);
+			float dr169 = Mathf.Abs (0.5625f - r);
 			float dr21 = Mathf.Abs (0.5f - r);
-			float mdr = Mathf.Min (new float[] { dr21, dr43, dr169 });
+			float mdr = Mathf.Min (new float[] { dr21, dr169, dr43 });
 			Vector2 arrow1Min = Vector2.zero;
 			Vector2 arrow1Max = Vector2.zero;
 			Vector2 arrow2Min = Vector2.zero;
 			Vector2 arrow2Max = Vector2.zero;
 
-			Vector2 o1_169 = new Vector2 (0.1184765f, 0.5116237f);       
-			Vector2 o2_169 = new Vector2 (0.2497423f, 0.6228456f);
-			Vector2 o3_169 = new Vector2 (0.4782368f, 0.5068787f);
-			Vector2 o4_169 = new Vector2 (0.5707723f, 0.6143271f);
+			Vector2 o1_43 = new Vector2 (0.1184765f, 0.5116237f);       
+			Vector2 o2_43 = new Vector2 (0.2497423f, 0.6228456f);
+			Vector2 o3_43 = new Vector2 (0.4782368f, 0.5068787f);
+			Vector2 o4_43 = new Vector2 (0.5707723f, 0.6143271f);
 
-			Vector2 o1_43 = new Vector2 (0.1201642f, 0.623951f);       
-			Vector2 o2_43 = new Vector2 (0.2466973f, 0.7213736f);
-			Vector2 o3_43 = new Vector2 (0.4782368f, 0.641031f);
-			Vector2 o4_43 = new Vector2 (0.5707723f, 0.7092999f);
+			Vector2 o1_169 = new Vector2 (0.1201642f, 0.623951f);       
+			Vector2 o2_169 = new Vector2 (0.2466973f, 0.7213736f);
+			Vector2 o3_169 = new Vector2 (0.4782368f, 0.641031f);
+			Vector2 o4_169 = new Vector2 (0.5707723f, 0.7092999f);
 
 			Vector2 o1_21 = new Vector2 (0.1249496f, 0.6563596f);       
 			Vector2 o2_21 = new Vector2 (0.252641f, 0.7493853f);
 			Vector2 o3_21 = new Vector2 (0.4684823f, 0.6689011f);
 			Vector2 o4_21 = new Vector2 (0.5707723f, 0.7357765f);
 
-			if (mdr == dr169) {
-				arrow1Min = o1_169;
-				arrow1Max = o2_169;
-				arrow2Min = o3_169;
-				arrow2Max = o4_169;
+			if (mdr == dr43) {
+				arrow1Min = o1_43;
+				arrow1Max = o2_43;
+				arrow2Min = o3_43;
+				arrow2Max = o4_43;
 			} else if (mdr == dr21) {		
 				arrow1Min = o1_21;
 				arrow1Max = o2_21;
 				arrow2Min = o3_21;
 				arrow2Max = o4_21;
-			} else if (mdr == dr43) {
-				arrow1Min = o1_43;
-				arrow1Max = o2_43;
-				arrow2Min = o3_43;
-				arrow2Max = o4_43;
+			} else if (mdr == dr169) {
+				arrow1Min = o1_169;
+				arrow1Max = o2_169;
+				arrow2Min = o3_169;
+				arrow2Max = o4_169;
 			} else {
 				Debug.LogError ("Unknown aspect ratio");
-				arrow1Min = o1_43;
-				arrow1Max = o2_43;
-				arrow2Min = o3_43;
-				arrow2Max = o4_43;
+				arrow1Min = o1_169;
+				arrow1Max = o2_169;
+				arrow2Min = o3_169;
+				arrow2Max = o4_169;
 			}
 
 			aceArrow1.anchorMin = arrow1Min;
