@@ -83,7 +83,7 @@ public class CloudScript : SingleScript<CloudScript>
             {
                 int currentUserTier = ELO.RatingToTier(rating);
 
-                game.rating = Convert.ToInt32(rating);
+                game.rating = rating;
 
                 game.ratingTier = currentUserTier;
 

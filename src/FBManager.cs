@@ -296,8 +296,6 @@ public  class  FBManager :  SSingleton<FBManager>
 		var logParams =  new Dictionary<string, object>();
 		logParams.Add("InAppId", product.definition.id);
 
-		var parametersDictionary =  new Dictionary<string, object>(logParams);
-
 		Debug.Log("PURCHASED LOG TO FB");
 		FB.LogPurchase((float)product.metadata.localizedPrice, product.metadata.isoCurrencyCode, logParams);
 		Debug.Log("PURCHASED LOGGED");

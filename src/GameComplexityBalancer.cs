@@ -24,8 +24,7 @@ public static class GameComplexityBalancer
 
         curGameSpeedModifyer = Mathf.Clamp(curGameSpeedModifyer, PlayfabTitleData.Settings.MinGameSpeedModifyer, PlayfabTitleData.Settings.MaxGameSpeedModifyer);
 
-        float curCountrySpeedModify = 0;
-        curCountrySpeedModify = PlayerProfile.curCountryNum < PlayfabTitleData.Settings.CountryGameSpeedModifyer_Mobile.Count ? PlayfabTitleData.Settings.CountryGameSpeedModifyer_Mobile[PlayerProfile.curCountryNum] : PlayfabTitleData.Settings.CountryGameSpeedModifyer_Mobile.Last();
+        float curCountrySpeedModify = PlayerProfile.curCountryNum < PlayfabTitleData.Settings.CountryGameSpeedModifyer_Mobile.Count ? PlayfabTitleData.Settings.CountryGameSpeedModifyer_Mobile[PlayerProfile.curCountryNum] : PlayfabTitleData.Settings.CountryGameSpeedModifyer_Mobile.Last();
                         
         curGameSpeedModifyer *= curCountrySpeedModify;
 

@@ -1002,10 +1002,9 @@ public class GameScript : SingleScript<GameScript>
 
             for (int i = deck.Length - 1; i > 0; i--)
             {
-                int rnd1 = i;
                 int rnd2 = UnityEngine.Random.Range(0, i + 1);
-                string temp = deck[rnd1];
-                deck[rnd1] = deck[rnd2];
+                string temp = deck[i];
+                deck[i] = deck[rnd2];
                 deck[rnd2] = temp;
             }
 

@@ -90,8 +90,7 @@ public class ImagesDownloader : SSingleton<ImagesDownloader>
 
     private void AddCallback(string filename, Callback<Sprite> callback)
     {
-        var num = !processing.ContainsKey(filename);
-        if (num)
+        if (!processing.ContainsKey(filename))
         {
             processing.Add(filename, new List<Callback<Sprite>>());
         }

@@ -70,9 +70,7 @@ public class MLabProfile
         public static MLabContainer<T> FromString(string _str) {
             string str = "{ \"c\": " + _str + "}";
 
-            MLabContainer<T> obj = SKJson.FromJson<MLabContainer<T>>(str);
-
-            return obj;
+            return SKJson.FromJson<MLabContainer<T>>(str);
         }
 
         public string ToRawString() {
@@ -116,9 +114,7 @@ public class MLabCalls : SSingleton<MLabCalls> {
 
         query = string.Format(QUERY_FORMAT, query);
 
-        string result = url.Replace(DOC_TOKEN, docId).Replace(QUERY_TOKEN, query);
-
-        return result;
+        return url.Replace(DOC_TOKEN, docId).Replace(QUERY_TOKEN, query);
     }
 
     public string GetUrl_ListDocuments(Collection table, int offset, int limit, string query = "") {
@@ -575,9 +571,7 @@ public class MLabTempStuff : SSingleton<MLabTempStuff> {
         public static Container<T> FromString(string _str) {
             string str = "{ \"c\": " + _str + "}";
 
-            Container<T> obj = JsonUtility.FromJson<Container<T>>(str);
-
-            return obj;
+            return JsonUtility.FromJson<Container<T>>(str);
         }
     }
 }

@@ -173,8 +173,7 @@ public static class MessagesManager
 
 	private static List<MessagesManager.MessageModel> GetLocalMessages()
 	{
-		List<MessagesManager.MessageModel> localMessagesInfo = SaveManager.GetLocalMessagesInfo();
-		return localMessagesInfo;
+		return SaveManager.GetLocalMessagesInfo();
 	}
 
 	private static IEnumerator GetMessagesCor(Action<List<MessagesManager.MessageModel>> success, Action fail)

@@ -131,7 +131,7 @@ public class MessengerScreenUI : ScreenUI
 
     MessengerItem AddItem(int curItemsCount)
     {
-        MessengerItem newItem = (Instantiate(item_prefab.gameObject) as GameObject).GetComponent<MessengerItem>();
+        MessengerItem newItem = Instantiate(item_prefab.gameObject).GetComponent<MessengerItem>();
         newItem.gameObject.SetActive(true);
         RectTransform rect = newItem.transform as RectTransform;
         rect.SetParent(content);

@@ -155,8 +155,6 @@ public class PlayerProfile
                     playerData.magicCount = 0;
                 }
 
-                var max = playerData.freeMagicCount.Value;
-                var may = playerData.paidMagicCount.Value;
 
 
                 playerData.playerName = data.playerName;

@@ -108,7 +108,6 @@ public class QuestsItem : MonoBehaviour
 
 		go_btnClaim_shadow.SetActive (!activeQuest.IsReadyToClaim ());
 
-		Vector2 screenSize = new Vector2 (ScreenController.width, ScreenController.height);
 		float baseSqr = 1080f * 1920f;
 		float curSqr = ScreenController.width * ScreenController.height;
 		float coeff = UnityEngine.Mathf.Sqrt (curSqr / baseSqr);

@@ -105,10 +105,8 @@ public static class QuestsManager
 				return false;
 			}
 
-			var act = PlayerProfile.WTProgress.countriesProgress [0].citiesProgress [1];
-			bool res = (act & WTCityProgressState.Passed) == WTCityProgressState.Passed;
-
-			return res;
+			var cityProgress = PlayerProfile.WTProgress.countriesProgress [0].citiesProgress [1];
+			return (cityProgress & WTCityProgressState.Passed) == WTCityProgressState.Passed;
 		}
 	}
 }

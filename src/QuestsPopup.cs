@@ -184,7 +184,7 @@ public  class  QuestsPopup :  Popup
 	}
 	QuestsItem  AddItem(int curItemsCount)
 	{
-		var newItem =  (Instantiate(item_prefab.gameObject) as  GameObject).GetComponent<QuestsItem>();
+		var newItem =  Instantiate(item_prefab.gameObject).GetComponent<QuestsItem>();
 		newItem.gameObject.SetActive(true);
 
 		var rt =  newItem.transform as  RectTransform;

@@ -138,8 +138,7 @@ public class Tutorial : SSingleton<Tutorial>
 
     public static string[] ProvideFirstDeck()
     {
-        var curDeckCards = firstGameDeck.Split(';');
-        return curDeckCards;
+        return firstGameDeck.Split(';');
     }
 
     public static void HighlightAces(Dictionary<PileType, Pile> piles)

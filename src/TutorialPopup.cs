@@ -280,7 +280,6 @@ public class TutorialPopup : Popup
 	private static float GetCurRatio ()
 	{
 		Vector2 screenSize = new Vector2 (ScreenController.width, ScreenController.height);
-		float ratio = screenSize.x / screenSize.y;
-		return ratio;
+		return screenSize.x / screenSize.y;
 	}
 }
