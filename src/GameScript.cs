@@ -656,9 +656,9 @@ public class GameScript : SingleScript<GameScript>
             for (int j = 0; j < i + 1; j++)
             {
                 c = piles[PileType.Deck].TakeTopCard();
-                piles[(PileType)(i + 2)].AddCard(c);
+                piles[PileType.PileTable1 + i].AddCard(c);
             }
-            piles[(PileType)(i + 2)].LastCard.Flip();
+            piles[PileType.PileTable1 + i].LastCard.Flip();
         }
 
         Tutorial.HighlightAces(piles);

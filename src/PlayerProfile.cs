@@ -1080,7 +1080,7 @@ public class PlayerProfile
 
     public static void ChangeHints(int delta)
     {
-        Hints = Mathf.Clamp(Hints + delta, 0, 25);
+        Hints = Mathf.Clamp(Hints + delta, 0, MaxHintsCount);
         hintsDeltaToSend += delta;
         SendDeltaHints();
     }
